@@ -220,7 +220,7 @@ public class TeamSelectManager : MonoBehaviour
                 if (gp2.rightShoulder.wasPressedThisFrame) CycleTeam(1, 1);
                 if (gp2.leftShoulder.wasPressedThisFrame)  CycleTeam(1, -1);
             }
-            else if (settings != null && settings.mode == GameSettings.Mode.OnePlayer
+            else if (settings != null && settings.mode == GameSettings.Mode.VsCPU
                      && (gp2.buttonEast.wasPressedThisFrame || gp2.startButton.wasPressedThisFrame))
             {
                 // First press from the other controller joins as Player 2 in versus.
@@ -734,7 +734,7 @@ public class TeamSelectManager : MonoBehaviour
         if (_modeBadge != null) _modeBadge.color = ModeColors[mode];
         if (_modeLabel == null) return;
         // While solo with a second controller attached, invite Player 2 to join.
-        string modeLabel = mode == (int)GameSettings.Mode.OnePlayer && Gamepad.all.Count > 1
+        string modeLabel = mode == (int)GameSettings.Mode.VsCPU && Gamepad.all.Count > 1
             ? "P2: PRESS A TO JOIN"
             : ModeNames[mode] + "  (Y)";
         if (_modeLabel.text != modeLabel) _modeLabel.text = modeLabel;

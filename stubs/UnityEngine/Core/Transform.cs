@@ -72,7 +72,7 @@ namespace UnityEngine
             _parent._children.Add(this);
         }
 
-        public void SetParent(Transform p) => SetParent(p, true);
+        public void SetParent(Transform parent) => SetParent(parent, true);
         public void SetParent(Transform parent, bool worldPositionStays)
         {
             if (parent == _parent) return;

@@ -397,7 +397,7 @@ public class CourtInitializer : MonoBehaviour
 
     void SetupAI()
     {
-        var mode = GameSettings.Instance != null ? GameSettings.Instance.mode : GameSettings.Mode.OnePlayer;
+        var mode = GameSettings.Instance != null ? GameSettings.Instance.mode : GameSettings.Mode.VsCPU;
         int diff = GameSettings.Instance?.difficulty ?? 1;
 
         Debug.Log($"[SetupAI] GameSettings.Instance={GameSettings.Instance != null}, mode={mode}, difficulty={diff}");
