@@ -62,7 +62,7 @@ namespace HbcuJam.Tests
         }
 
         public static string Scene => SceneManager.GetActiveScene().name;
-        public static T One<T>() where T : UnityEngine.Object => UnityEngine.Object.FindAnyObjectByType<T>();
+        public static T One<T>() where T : UnityEngine.Object => UnityEngine.Object.FindAnyObjectByType<T>(FindObjectsInactive.Include);
         public static T[] All<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectsByType<T>(FindObjectsSortMode.None);
         public static string Text(string name) => GameObject.Find(name)?.GetComponent<Text>()?.text;
         public static PlayerController Man(string name) => GameObject.Find(name)?.GetComponent<PlayerController>();
@@ -72,10 +72,11 @@ namespace HbcuJam.Tests
         public static void NoExceptions() => Assert.DoesNotContain("[Exception]", Log.ToString());
 
         /// <summary>The GameCourt scene until the tip-off is done and the quarter clock runs.</summary>
-        public static GameManager Court(bool mobile = false)
+        public static GameManager Court(bool mobile = false, string dir = null)
         {
-            Boot("GameCourt", mobile: mobile);
-            Assert.True(Until(() => GameManager.Instance != null && GameManager.Instance.IsQuarterActive, 6f), "quarter never started");
+            Boot("GameCourt", dir, mobile);
+            Assert.True(Until(() => GameManager.Instance != null && GameManager.Instance.IsQuarterActive
+                                    && !GameManager.Instance.HoldClock, 8f), "no tip-off");
             return GameManager.Instance;
         }
 

@@ -31,6 +31,8 @@ public class PadSelfTest : MonoBehaviour
     static IEnumerator Shot(string scene, string path)
     {
         AudioListener.volume = 0f;
+        yield return null;   // let the boot scene start (a splash may begin a transition)
+        while (ScreenTransition.Instance != null && ScreenTransition.Instance.IsTransitioning) yield return null;
         SceneManager.LoadScene(scene);
         yield return new WaitForSecondsRealtime(1.5f);
         // "-shotnext <left> <right>" steps the team selection before the shot.
@@ -92,6 +94,7 @@ public class PadSelfTest : MonoBehaviour
                 new GameObject("GameSettings").AddComponent<GameSettings>();
             GameSettings.Instance.mode = mode;
 
+            while (ScreenTransition.Instance != null && ScreenTransition.Instance.IsTransitioning) yield return null;
             SceneManager.LoadScene("GameCourt");
             yield return new WaitForSeconds(9f);
 
@@ -133,6 +136,7 @@ public class PadSelfTest : MonoBehaviour
     {
         InputSystem.QueueStateEvent(pad, new GamepadState().WithButton(GamepadButton.South));
         yield return null;
+        _ = PadInput.Count;   // seat the pad while its button is down
         yield return null;
         InputSystem.QueueStateEvent(pad, new GamepadState());
         yield return null;
