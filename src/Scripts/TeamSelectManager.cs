@@ -751,6 +751,7 @@ public class TeamSelectManager : MonoBehaviour
         GameSession.Team1Data = allTeams[_p1Index];
         GameSession.Team2Data = allTeams[_p2Index];
         GameSession.Difficulty = _selectedDifficulty;
+        if (GameSettings.Instance != null) GameSettings.Instance.SetDifficulty(_selectedDifficulty);
         GameSession.ResetStats();
 
         PlaySFX(confirmClip);

@@ -102,7 +102,7 @@ namespace UnityEngine.InputSystem
             device.added = false;
         }
 
-        public static void QueueStateEvent<TState>(InputDevice device, TState state, double time = -1) where TState : struct, IInputStateTypeInfo
+        public static void QueueStateEvent<TState>(InputDevice device, TState state, double time = -1) where TState : struct
         {
             if (device == null) throw new ArgumentNullException(nameof(device));
             _queue.Add((device, state));

@@ -1,11 +1,9 @@
 // Stand-in for the Unity Input System package (UnityEngine.InputSystem.LowLevel): GamepadState,
-// GamepadButton, IInputStateTypeInfo, IInputDeviceCommandInfo, InputDeviceCommand.
+// GamepadButton, IInputDeviceCommandInfo, InputDeviceCommand.
 using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem.LowLevel
 {
-    public interface IInputStateTypeInfo { }
-
     public interface IInputDeviceCommandInfo { }
 
     public enum GamepadButton
@@ -15,7 +13,7 @@ namespace UnityEngine.InputSystem.LowLevel
     }
 
     // A gamepad's full state: one bit per button, and the two sticks.
-    public struct GamepadState : IInputStateTypeInfo
+    public struct GamepadState
     {
         internal uint buttons;
         public Vector2 leftStick;

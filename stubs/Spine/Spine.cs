@@ -8,17 +8,16 @@ namespace Spine
 {
     public class Bone
     {
-        internal readonly string name;
-        internal Bone(string name) { this.name = name; }
-        public float WorldX { get; internal set; }
-        public float WorldY { get; internal set; }
+        internal Bone() { }
+        public float WorldX { get; }
+        public float WorldY { get; }
     }
 
     public class Skeleton
     {
         internal readonly SkeletonDataAsset data;
         readonly Dictionary<string, Bone> _bones = new Dictionary<string, Bone>();
-        internal Skeleton(SkeletonDataAsset data) { this.data = data; _bones["root"] = new Bone("root"); }
+        internal Skeleton(SkeletonDataAsset data) { this.data = data; _bones["root"] = new Bone(); }
 
         public float ScaleX { get; set; } = 1f;
         public Bone FindBone(string boneName) => boneName != null && _bones.TryGetValue(boneName, out Bone b) ? b : null;
@@ -26,7 +25,6 @@ namespace Spine
 
     public class TrackEntry
     {
-        internal string animationName;
         internal bool loop;
         internal float time, duration;
         public event AnimationState.TrackEntryDelegate Complete;
@@ -42,7 +40,7 @@ namespace Spine
 
         public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
         {
-            var e = new TrackEntry { animationName = animationName, loop = loop, duration = StandInDuration };
+            var e = new TrackEntry { loop = loop, duration = StandInDuration };
             _tracks[trackIndex] = e;
             return e;
         }

@@ -1,15 +1,10 @@
-// Stand-in for uGUI (com.unity.ugui), namespace UnityEngine.EventSystems: UIBehaviour, EventSystem
+// Stand-in for uGUI (com.unity.ugui), namespace UnityEngine.EventSystems: EventSystem
 // (selection state only; no pointer or navigation events are sent).
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
 {
-    public abstract class UIBehaviour : MonoBehaviour
-    {
-        protected UIBehaviour() { }
-    }
-
-    public class EventSystem : UIBehaviour
+    public class EventSystem : MonoBehaviour
     {
         static readonly List<EventSystem> s_enabled = new List<EventSystem>();
 

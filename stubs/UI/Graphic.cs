@@ -1,12 +1,9 @@
-// Stand-in for uGUI (com.unity.ugui), namespace UnityEngine.UI: Graphic, MaskableGraphic, Image,
-// RawImage, Text, BaseMeshEffect, Shadow, Outline, LayoutElement, GraphicRaycaster (state only:
-// nothing is laid out or drawn).
-using UnityEngine.EventSystems;
-
+// Stand-in for uGUI (com.unity.ugui), namespace UnityEngine.UI: Graphic, Image, RawImage, Text,
+// Shadow, Outline, LayoutElement, GraphicRaycaster (state only: nothing is laid out or drawn).
 namespace UnityEngine.UI
 {
     [RequireComponent(typeof(RectTransform))]
-    public abstract class Graphic : UIBehaviour
+    public abstract class Graphic : MonoBehaviour
     {
         public Color color { get; set; } = Color.white;
         public bool raycastTarget { get; set; } = true;
@@ -14,26 +11,21 @@ namespace UnityEngine.UI
         public RectTransform rectTransform => transform as RectTransform;
     }
 
-    public abstract class MaskableGraphic : Graphic { }
-
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Simple, Sliced }
 
-        float _fill = 1f;
         public Sprite sprite { get; set; }
         public Type type { get; set; }
         public bool preserveAspect { get; set; }
-        public float fillAmount { get => _fill; set => _fill = Mathf.Clamp01(value); }
     }
 
-    public class RawImage : MaskableGraphic
+    public class RawImage : Graphic
     {
         public Texture texture { get; set; }
-        public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
     }
 
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         string _text = "";
         public string text { get => _text; set => _text = value ?? ""; }
@@ -48,9 +40,7 @@ namespace UnityEngine.UI
         public int resizeTextMaxSize { get; set; } = 40;
     }
 
-    public abstract class BaseMeshEffect : UIBehaviour { }
-
-    public class Shadow : BaseMeshEffect
+    public class Shadow : MonoBehaviour
     {
         public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
         public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
@@ -59,14 +49,12 @@ namespace UnityEngine.UI
     public class Outline : Shadow { }
 
     [RequireComponent(typeof(RectTransform))]
-    public class LayoutElement : UIBehaviour
+    public class LayoutElement : MonoBehaviour
     {
         public float minWidth { get; set; } = -1f;
-        public float minHeight { get; set; } = -1f;
         public float preferredWidth { get; set; } = -1f;
-        public float preferredHeight { get; set; } = -1f;
     }
 
     [RequireComponent(typeof(Canvas))]
-    public class GraphicRaycaster : UIBehaviour { }
+    public class GraphicRaycaster : MonoBehaviour { }
 }

@@ -2,40 +2,38 @@
 // Button (onClick), Slider (value clamped, onValueChanged fired on change). No pointer handling:
 // a click is `button.onClick.Invoke()`.
 using UnityEngine.Events;
-using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
     public struct ColorBlock
     {
-        public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
-        public float colorMultiplier, fadeDuration;
+        public Color normalColor, highlightedColor, pressedColor, selectedColor;
+        public float fadeDuration;
 
         public static ColorBlock defaultColorBlock => new ColorBlock
         {
             normalColor = Color.white, highlightedColor = new Color(0.96f, 0.96f, 0.96f),
             pressedColor = new Color(0.78f, 0.78f, 0.78f), selectedColor = new Color(0.96f, 0.96f, 0.96f),
-            disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f), colorMultiplier = 1f, fadeDuration = 0.1f,
+            fadeDuration = 0.1f,
         };
     }
 
     public struct Navigation
     {
-        public enum Mode { None, Horizontal, Vertical, Automatic, Explicit }
+        public enum Mode { None, Automatic }
         public Mode mode;
     }
 
     [RequireComponent(typeof(RectTransform))]
-    public class Selectable : UIBehaviour
+    public class Selectable : MonoBehaviour
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+        public enum Transition { None, ColorTint }
 
         public bool interactable { get; set; } = true;
         public Transition transition { get; set; } = Transition.ColorTint;
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
         public Navigation navigation { get; set; } = new Navigation { mode = Navigation.Mode.Automatic };
         public Graphic targetGraphic { get; set; }
-        public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
     }
 
     public class Button : Selectable
@@ -50,21 +48,17 @@ namespace UnityEngine.UI
         public class SliderEvent : UnityEvent<float> { }
 
         float _min, _max = 1f, _value;
-        bool _whole;
 
-        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+        public SliderEvent onValueChanged { get; } = new SliderEvent();
         public RectTransform fillRect { get; set; }
-        public RectTransform handleRect { get; set; }
         public float minValue { get => _min; set { _min = value; Set(_value); } }
         public float maxValue { get => _max; set { _max = value; Set(_value); } }
-        public bool wholeNumbers { get => _whole; set { _whole = value; Set(_value); } }
         public float value { get => _value; set => Set(value); }
 
-        // Clamps (and rounds for wholeNumbers); a changed value is sent to onValueChanged.
+        // Clamps; a changed value is sent to onValueChanged.
         void Set(float v)
         {
             v = Mathf.Clamp(v, _min, _max);
-            if (_whole) v = (float)System.Math.Round(v);
             if (v == _value) return;
             _value = v;
             onValueChanged?.Invoke(v);

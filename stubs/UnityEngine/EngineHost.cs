@@ -33,7 +33,6 @@ namespace UnityEngine
 
         public static void DeclareLayer(int index, string name) { if (index >= 0 && index < 32) s_layers[index] = name; }
         internal static int NameToLayer(string name) { foreach (var kv in s_layers) if (kv.Value == name) return kv.Key; return -1; }
-        internal static string LayerToName(int layer) => s_layers.TryGetValue(layer, out var n) ? n : "";
 
         public static void RegisterScene(string name, Action build)
         {
@@ -72,7 +71,7 @@ namespace UnityEngine
             if (!s_prefsLoaded) { PlayerPrefs.Reload(); s_prefsLoaded = true; }
             int index = SceneIndex(firstScene);
             if (index < 0) { Debug.LogError($"Scene '{firstScene}' couldn't be loaded because it has not been added to the build settings."); return; }
-            SceneManager._active = new Scene(++s_nextHandle, firstScene, index);
+            SceneManager._active = new Scene(++s_nextHandle, firstScene);
             RunInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
             Build(index);
             RunInitializers(RuntimeInitializeLoadType.AfterSceneLoad);
@@ -109,7 +108,7 @@ namespace UnityEngine
                 s_pendingLoad = null;
                 foreach (var go in Engine.objects.ToArray())
                     if (!go._destroyed && go.transform._parent == null && go._scene != Engine.DdolScene) Engine.DestroyNow(go);
-                SceneManager._active = new Scene(++s_nextHandle, s_scenes[index].name, index);
+                SceneManager._active = new Scene(++s_nextHandle, s_scenes[index].name);
                 Build(index);
                 if (op != null) op._done = true;
             }

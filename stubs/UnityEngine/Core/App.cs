@@ -14,7 +14,6 @@ namespace UnityEngine
         public static bool isPlaying => true;
         public static bool isEditor => false;
         public static bool isMobilePlatform => EngineHost.MobilePlatform;
-        public static string persistentDataPath => EngineHost.PersistentDataPath;
         public static bool runInBackground { get; set; }
         public static void OpenURL(string url) => Console.Out.WriteLine("[Application] OpenURL " + url);
         public static void Quit() => Quit(0);
@@ -37,11 +36,8 @@ namespace UnityEngine
 
         public static int GetInt(string key, int defaultValue = 0) => s_values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
         public static float GetFloat(string key, float defaultValue = 0f) => s_values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
-        public static string GetString(string key, string defaultValue = "") => s_values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static void SetInt(string key, int value) => s_values[key] = value;
         public static void SetFloat(string key, float value) => s_values[key] = value;
-        public static void SetString(string key, string value) => s_values[key] = value ?? "";
-        public static bool HasKey(string key) => s_values.ContainsKey(key);
 
         static string Esc(string s) => s.Replace("\\", "\\\\").Replace("\t", "\\t").Replace("\n", "\\n").Replace("\r", "\\r");
         static string Unesc(string s)

@@ -14,14 +14,11 @@ namespace UnityEngine
         public GameObject gameObject => _gameObject;
         public Transform transform => _gameObject?.transform;
         public override string name { get => _gameObject != null ? _gameObject.name : _name; set { if (_gameObject != null) _gameObject.name = value; else _name = value; } }
-        public string tag { get => _gameObject.tag; set => _gameObject.tag = value; }
+        public string tag { get => _gameObject.tag; }
 
-        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
         public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => _gameObject.GetComponentInChildren<T>(false);
-        public T GetComponentInChildren<T>(bool includeInactive) => _gameObject.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>() => _gameObject.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => _gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive) => _gameObject.GetComponentInParent<T>(includeInactive);

@@ -25,7 +25,7 @@ namespace UnityEngine
         internal static readonly List<(Object obj, double at)> delayedDestroys = new List<(Object, double)>();
         internal static readonly List<Coroutine> routines = new List<Coroutine>();
         internal static readonly List<(MonoBehaviour mb, MethodInfo m, double at)> invokes = new List<(MonoBehaviour, MethodInfo, double)>();
-        internal static Scene DdolScene = new Scene(-1, "DontDestroyOnLoad", -1);
+        internal static Scene DdolScene = new Scene(-1, "DontDestroyOnLoad");
         static readonly Dictionary<Type, Msgs> s_msgs = new Dictionary<Type, Msgs>();
 
         // ---------- messages ----------
@@ -241,7 +241,7 @@ namespace UnityEngine
                 switch (y)
                 {
                     case WaitForSeconds w: co._until = Time._time + w.m_Seconds; return;
-                    case Coroutine _: case AsyncOperation _: case WaitForEndOfFrame _: return;
+                    case Coroutine _: case AsyncOperation _: return;
                     case IEnumerator inner: co._stack.Push(inner); continue;
                     default: co._wait = null; return;
                 }
@@ -264,7 +264,7 @@ namespace UnityEngine
             {
                 if (co._done) continue;
                 if (co._owner == null || !co._owner._gameObject.activeInHierarchy) { FinishRoutine(co); continue; }
-                if (endOfFrame ? co._wait is WaitForEndOfFrame : Ready(co)) Advance(co);
+                if (!endOfFrame && Ready(co)) Advance(co);
             }
             routines.RemoveAll(c => c._done);
         }

@@ -12,7 +12,6 @@ namespace UnityEngine
         internal Scene _scene;
         string _tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
         public GameObject(string name, params Type[] components) : this(name, Array.IndexOf(components ?? new Type[0], typeof(RectTransform)) >= 0)
         {
@@ -30,7 +29,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)_components[0];
-        public GameObject gameObject => this;
         public string tag { get => _tag; set => _tag = value ?? "Untagged"; }
         public int layer { get; set; }
         public bool activeSelf => _activeSelf;
@@ -77,7 +75,7 @@ namespace UnityEngine
             if (componentType == typeof(Transform)) return transform;
             if (componentType == typeof(RectTransform)) return Engine.MakeRect(this);
             foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                foreach (var req in new[] { rc.m_Type0 })
                     if (req != null && !req.IsAbstract && GetComponent(req) == null) AddComponent(req);
             var c = (Component)Activator.CreateInstance(componentType, true);
             Engine.Attach(this, c);
@@ -108,7 +106,6 @@ namespace UnityEngine
             Collect(transform, includeInactive, l, true);
             return l.Count > 0 ? l[0] : default;
         }
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var l = new List<T>();
@@ -123,7 +120,6 @@ namespace UnityEngine
             foreach (var ch in t._children.ToArray()) if (Collect(ch, inactive, into, first) && first) return true;
             return false;
         }
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive)
         {
             for (var t = transform; t != null; t = t._parent)

@@ -13,13 +13,6 @@ namespace UnityEngine
 {
     public static class JsonUtility
     {
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-        internal static object FromJson(string json, Type type)
-        {
-            if (string.IsNullOrWhiteSpace(json)) return type.IsValueType ? Activator.CreateInstance(type) : null;
-            object target = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : New(type);
-            return Fill(target, Parse(json) as Dictionary<string, object>);
-        }
         public static void FromJsonOverwrite(string json, object objectToOverwrite)
         {
             if (objectToOverwrite == null) throw new ArgumentNullException(nameof(objectToOverwrite));

@@ -32,7 +32,6 @@ namespace UnityEngine
         }
         public static bool operator ==(Object a, Object b) => Compare(a, b);
         public static bool operator !=(Object a, Object b) => !Compare(a, b);
-        public static implicit operator bool(Object exists) => !IsNullLike(exists);
         public override bool Equals(object other)
         {
             if (other != null && !(other is Object)) return false;
@@ -59,7 +58,6 @@ namespace UnityEngine
         }
 
         // ---- instantiate ----
-        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false, default, default);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, false, default, default);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Clone(original, null, true, position, rotation);
 
@@ -94,7 +92,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         readonly string _text;
-        public TextAsset() : this("") { }
         public TextAsset(string text) { _text = text ?? ""; }
         public string text => _text;
         public override string ToString() => _text;

@@ -13,16 +13,14 @@ namespace UnityEngine
     public struct LayerMask
     {
         int m_Mask;
-        public int value { get => m_Mask; set => m_Mask = value; }
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
         public static int NameToLayer(string layerName) => EngineHost.NameToLayer(layerName);
-        public static string LayerToName(int layer) => EngineHost.LayerToName(layer);
     }
 
     public sealed class Rigidbody2D : Component
     {
-        Vector2 _force, _move; bool _moving;
+        Vector2 _force;
         public Vector2 linearVelocity { get; set; }
         public float angularVelocity { get; set; }
         public float gravityScale { get; set; } = 1f;
@@ -49,11 +47,10 @@ namespace UnityEngine
             if (mode == ForceMode2D.Impulse) linearVelocity += force / Math.Max(mass, 1e-4f);
             else _force += force;
         }
-        public void MovePosition(Vector2 position) { _move = position; _moving = true; }
 
         internal void Integrate(float dt)
         {
-            if (bodyType == RigidbodyType2D.Static) { _force = Vector2.zero; _moving = false; return; }
+            if (bodyType == RigidbodyType2D.Static) { _force = Vector2.zero; return; }
             var v = linearVelocity; float av = angularVelocity;
             if (bodyType == RigidbodyType2D.Dynamic)
             {
@@ -68,8 +65,7 @@ namespace UnityEngine
             if ((constraints & RigidbodyConstraints2D.FreezePositionY) != 0) v.y = 0f;
             if (freezeRotation) av = 0f;
             linearVelocity = v; angularVelocity = av;
-            Vector2 p = _moving ? _move : position + v * dt;
-            _moving = false;
+            Vector2 p = position + v * dt;
             position = p;
             if (av != 0f) transform.rotation = transform.rotation * Quaternion.Euler(0f, 0f, av * dt);
         }
@@ -78,7 +74,7 @@ namespace UnityEngine
     public class Collider2D : Behaviour
     {
         public bool isTrigger { get; set; }
-        public Vector2 offset { get; set; }
+        public Vector2 offset { get; }
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>(true);
         internal Vector2 Center => transform.TransformPoint(new Vector3(offset.x, offset.y, 0f));
         internal Vector2 Scale { get { var s = transform.lossyScale; return new Vector2(Math.Abs(s.x), Math.Abs(s.y)); } }
@@ -96,23 +92,15 @@ namespace UnityEngine
 
     public struct ContactPoint2D
     {
-        internal Vector2 _point, _normal; internal Collider2D _collider, _otherCollider;
-        public Vector2 point => _point;
+        internal Vector2 _normal;
         public Vector2 normal => _normal;
-        public Collider2D collider => _collider;
-        public Collider2D otherCollider => _otherCollider;
     }
 
     public class Collision2D
     {
-        internal Collider2D _collider, _otherCollider; internal ContactPoint2D[] _contacts; internal Vector2 _relVel;
+        internal Collider2D _collider; internal ContactPoint2D[] _contacts;
         public GameObject gameObject => _collider.gameObject;
-        public Transform transform => _collider.transform;
-        public Collider2D collider => _collider;
-        public Collider2D otherCollider => _otherCollider;
-        public Rigidbody2D rigidbody => _collider.attachedRigidbody;
         public ContactPoint2D[] contacts => _contacts;
-        public Vector2 relativeVelocity => _relVel;
     }
 
     public static class Physics2D
@@ -219,10 +207,8 @@ namespace UnityEngine
                     if (trigger) { Send(a, b, m => m.OnTriggerEnter2D, b); Send(b, a, m => m.OnTriggerEnter2D, a); }
                     else
                     {
-                        var va = ra?.linearVelocity ?? Vector2.zero; var vb = rb?.linearVelocity ?? Vector2.zero;
-                        Vector2 point = (a.Center + b.Center) * 0.5f;
-                        Send(a, b, m => m.OnCollisionEnter2D, Hit(b, a, point, n, vb - va));
-                        Send(b, a, m => m.OnCollisionEnter2D, Hit(a, b, point, -n, va - vb));
+                        Send(a, b, m => m.OnCollisionEnter2D, Hit(b, n));
+                        Send(b, a, m => m.OnCollisionEnter2D, Hit(a, -n));
                     }
                 }
             foreach (var kv in new List<KeyValuePair<(int, int), (Collider2D a, Collider2D b, bool trigger)>>(s_contacts))
@@ -236,10 +222,10 @@ namespace UnityEngine
             }
         }
         static bool IsDynamic(Rigidbody2D rb) => !(rb is null) && rb.bodyType == RigidbodyType2D.Dynamic;
-        static Collision2D Hit(Collider2D other, Collider2D self, Vector2 point, Vector2 normal, Vector2 rel) => new Collision2D
+        static Collision2D Hit(Collider2D other, Vector2 normal) => new Collision2D
         {
-            _collider = other, _otherCollider = self, _relVel = rel,
-            _contacts = new[] { new ContactPoint2D { _point = point, _normal = normal, _collider = other, _otherCollider = self } },
+            _collider = other,
+            _contacts = new[] { new ContactPoint2D { _normal = normal } },
         };
         // Message to the collider's GameObject and, if different, its rigidbody's GameObject.
         static void Send(Collider2D self, Collider2D other, Func<Engine.Msgs, System.Reflection.MethodInfo> pick, object arg)

@@ -3,17 +3,13 @@ using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
+    public enum LoadSceneMode { Single = 0 }
 
     public struct Scene
     {
-        internal readonly int _handle; readonly string _name; readonly int _index;
-        internal Scene(int handle, string name, int buildIndex) { _handle = handle; _name = name; _index = buildIndex; }
+        internal readonly int _handle; readonly string _name;
+        internal Scene(int handle, string name) { _handle = handle; _name = name; }
         public string name => _name;
-        public int buildIndex => _index;
-        public int handle => _handle;
-        public bool isLoaded => _handle != 0;
-        public bool IsValid() => _handle != 0;
         public static bool operator ==(Scene a, Scene b) => a._handle == b._handle;
         public static bool operator !=(Scene a, Scene b) => a._handle != b._handle;
         public override bool Equals(object o) => o is Scene s && s._handle == _handle;

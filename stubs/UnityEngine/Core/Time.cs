@@ -14,8 +14,6 @@ namespace UnityEngine
         public static float deltaTime => _inFixed ? s_fixed : _delta;
         public static float unscaledTime => (float)_unscaled;
         public static float unscaledDeltaTime => _unscaledDelta;
-        public static float realtimeSinceStartup => (float)_unscaled;
-        public static float fixedTime => (float)_fixedTime;
         public static int frameCount { get; internal set; }
         public static float fixedDeltaTime { get => s_fixed; set => s_fixed = Math.Max(0.0001f, value); }
         public static float timeScale { get => s_timeScale; set => s_timeScale = Math.Max(0f, value); }

@@ -16,7 +16,7 @@ namespace UnityEngine
         public Vector3 localPosition { get => _lp; set => _lp = value; }
         public Quaternion localRotation { get => _lr; set => _lr = value; }
         public Vector3 localScale { get => _ls; set => _ls = value; }
-        public Transform parent { get => _parent; set => SetParent(value, true); }
+        public Transform parent { get => _parent; }
         public Transform root { get { var t = this; while (t._parent != null) t = t._parent; return t; } }
         public int childCount => _children.Count;
         public Transform GetChild(int index) => _children[index];
@@ -35,8 +35,6 @@ namespace UnityEngine
         {
             get { var s = _ls; for (var p = _parent; p != null; p = p._parent) s = Vector3.Scale(s, p._ls); return s; }
         }
-        public Vector3 up => rotation.RotateInternal(new Vector3(0f, 1f, 0f));
-        public Vector3 right => rotation.RotateInternal(new Vector3(1f, 0f, 0f));
 
         public Vector3 TransformPoint(Vector3 position)
         {

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine (Unity engine core, Audio module): AudioClip, AudioSource, AudioListener.
-// Nothing is heard: a source "plays" for clip length / |pitch| seconds of unscaled time (looping
+// Nothing is heard: a source "plays" for clip length seconds of unscaled time (looping
 // plays on), and every play prints one line "[Audio] <GameObject name>: <clip name>".
 namespace UnityEngine
 {
@@ -15,22 +15,20 @@ namespace UnityEngine
 
     public sealed class AudioSource : Behaviour
     {
-        bool _playing, _paused;
-        float _start, _pausedAt, _oneShotEnd = float.NegativeInfinity;
+        bool _playing;
+        float _start, _oneShotEnd = float.NegativeInfinity;
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float spatialBlend { get; set; }
 
         static float Now => Time.unscaledTime;
-        float Duration(AudioClip c) => pitch == 0f ? float.PositiveInfinity : c.length / System.Math.Abs(pitch);
-        float Elapsed => (_paused ? _pausedAt : Now) - _start;
-        bool MainPlaying => _playing && clip != null && (loop || Elapsed < Duration(clip));
+        float Elapsed => Now - _start;
+        bool MainPlaying => _playing && clip != null && (loop || Elapsed < clip.length);
 
-        public bool isPlaying => !_paused && (MainPlaying || Now < _oneShotEnd);
+        public bool isPlaying => MainPlaying || Now < _oneShotEnd;
 
         // Playback position in the clip, in seconds (0 when stopped).
         public float time
@@ -38,7 +36,7 @@ namespace UnityEngine
             get
             {
                 if (!MainPlaying) return 0f;
-                float t = Elapsed * System.Math.Abs(pitch);
+                float t = Elapsed;
                 return loop && clip.length > 0f ? t % clip.length : t;
             }
         }
@@ -46,7 +44,7 @@ namespace UnityEngine
         public void Play()
         {
             if (clip == null) return;
-            _playing = true; _paused = false; _start = Now;
+            _playing = true; _start = Now;
             Log(clip);
         }
 
@@ -54,24 +52,11 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             if (clip == null) return;
-            _oneShotEnd = System.Math.Max(_oneShotEnd, Now + Duration(clip));
+            _oneShotEnd = System.Math.Max(_oneShotEnd, Now + clip.length);
             Log(clip);
         }
 
-        public void Stop() { _playing = false; _paused = false; _oneShotEnd = float.NegativeInfinity; }
-
-        public void Pause()
-        {
-            if (_paused) return;
-            _paused = true; _pausedAt = Now;
-        }
-
-        public void UnPause()
-        {
-            if (!_paused) return;
-            float shift = Now - _pausedAt;
-            _start += shift; _oneShotEnd += shift; _paused = false;
-        }
+        public void Stop() { _playing = false; _oneShotEnd = float.NegativeInfinity; }
 
         void Log(AudioClip c) => System.Console.WriteLine("[Audio] " + gameObject.name + ": " + c.name);
     }

@@ -9,7 +9,7 @@ namespace UnityEngine
         public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5f;
         public Color backgroundColor { get; set; } = Color.black;
-        public float nearClipPlane { get; set; } = 0.3f;
+        public float nearClipPlane { get; } = 0.3f;
         public float aspect => Screen.height > 0 ? (float)Screen.width / Screen.height : 1f;
 
         // The first enabled Camera on an active GameObject tagged "MainCamera", or null.

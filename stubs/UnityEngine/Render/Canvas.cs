@@ -2,25 +2,20 @@
 // RenderMode, Font, TextAnchor, HorizontalWrapMode, VerticalWrapMode, FontStyle, RectTransformUtility.
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum RenderMode { ScreenSpaceOverlay }
+    public enum TextAnchor { UpperLeft, MiddleCenter, LowerRight }
     public enum HorizontalWrapMode { Wrap, Overflow }
-    public enum VerticalWrapMode { Truncate, Overflow }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum VerticalWrapMode { Truncate }
+    public enum FontStyle { Normal, Bold }
 
-    public sealed class Font : Object
-    {
-        public Font() { }
-        public Font(string name) { this.name = name; }
-    }
+    public sealed class Font : Object { }
 
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
         public int sortingOrder { get; set; }
-        public bool overrideSorting { get; set; }
-        public float scaleFactor { get; set; } = 1f;
+        public float scaleFactor { get; } = 1f;
 
         // A root screen-space-overlay canvas covers the screen, centred on it, so the world positions
         // of the UI under it are screen pixels (as in Unity, the canvas drives its RectTransform).
@@ -56,7 +51,6 @@ namespace UnityEngine
     {
         public float alpha { get; set; } = 1f;
         public bool blocksRaycasts { get; set; } = true;
-        public bool interactable { get; set; } = true;
     }
 
     // Screen-space-overlay geometry: a RectTransform's world position is its pivot in screen pixels.

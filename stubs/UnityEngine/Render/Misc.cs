@@ -15,7 +15,7 @@ namespace UnityEngine
     {
         public int fontSize { get; set; }
         public FontStyle fontStyle { get; set; }
-        public GUIStyleState normal { get; set; } = new GUIStyleState();
+        public GUIStyleState normal { get; } = new GUIStyleState();
     }
 
     public class GUIStyleState
@@ -25,7 +25,7 @@ namespace UnityEngine
 
     public static class Graphics
     {
-        public static GraphicsTier activeTier { get; set; } = GraphicsTier.Tier3;
+        public static GraphicsTier activeTier { get; } = GraphicsTier.Tier3;
     }
 
     public static class ScreenCapture

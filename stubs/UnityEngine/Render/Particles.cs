@@ -5,9 +5,9 @@
 namespace UnityEngine
 {
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
-    public enum ParticleSystemSimulationSpace { Local, World, Custom }
-    public enum ParticleSystemShapeType { Sphere, Hemisphere, Cone, Box, Circle, Edge, Rectangle }
-    public enum ParticleSystemRenderMode { Billboard, Stretch, HorizontalBillboard, VerticalBillboard, Mesh, None }
+    public enum ParticleSystemSimulationSpace { Local, World }
+    public enum ParticleSystemShapeType { Cone, Circle }
+    public enum ParticleSystemRenderMode { Billboard }
 
     public class ParticleSystemRenderer : Renderer
     {
@@ -22,7 +22,6 @@ namespace UnityEngine
         MinMaxCurve _lifetime = 5f, _speed = 5f, _size = 1f, _gravity = 0f, _rate = 10f, _sizeCurve = 1f;
         int _maxParticles = 1000;
         bool _playOnAwake = true, _emission = true, _colorEnabled, _sizeEnabled, _playing = true;
-        Burst[] _bursts = new Burst[0];
         ParticleSystemShapeType _shape = ParticleSystemShapeType.Cone;
         float _radius = 1f;
         MinMaxGradient _colorOverLifetime;
@@ -34,15 +33,12 @@ namespace UnityEngine
         public SizeOverLifetimeModule sizeOverLifetime => new SizeOverLifetimeModule(this);
 
         public bool isPlaying => _playing;
-        public int particleCount { get; private set; }
 
         public void Play() => _playing = true;
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
         {
             _playing = false;
-            if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) particleCount = 0;
         }
-        public void Emit(int count) => particleCount = System.Math.Min(_maxParticles, particleCount + count);
 
         public struct MainModule
         {
@@ -63,8 +59,7 @@ namespace UnityEngine
             internal EmissionModule(ParticleSystem ps) { _ps = ps; }
             public bool enabled { get => _ps._emission; set => _ps._emission = value; }
             public MinMaxCurve rateOverTime { get => _ps._rate; set => _ps._rate = value; }
-            public int burstCount => _ps._bursts.Length;
-            public void SetBursts(Burst[] bursts) => _ps._bursts = (Burst[])bursts.Clone();
+            public void SetBursts(Burst[] bursts) { }
         }
 
         public struct ShapeModule
@@ -93,27 +88,21 @@ namespace UnityEngine
 
         public struct MinMaxCurve
         {
-            public float constantMin, constantMax, curveMultiplier;
-            public AnimationCurve curve;
-            public float constant => constantMax;
-            public MinMaxCurve(float constant) { constantMin = constantMax = curveMultiplier = constant; curve = null; }
-            public MinMaxCurve(float min, float max) { constantMin = min; constantMax = max; curveMultiplier = 1f; curve = null; }
-            public MinMaxCurve(float multiplier, AnimationCurve curve) { constantMin = constantMax = curveMultiplier = multiplier; this.curve = curve; }
+            public MinMaxCurve(float constant) { }
+            public MinMaxCurve(float min, float max) { }
+            public MinMaxCurve(float multiplier, AnimationCurve curve) { }
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
         public struct MinMaxGradient
         {
-            public Gradient gradient;
-            public MinMaxGradient(Gradient gradient) { this.gradient = gradient; }
+            public MinMaxGradient(Gradient gradient) { }
             public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
         }
 
         public struct Burst
         {
-            public float time;
-            public short minCount, maxCount;
-            public Burst(float _time, short _count) { time = _time; minCount = maxCount = _count; }
+            public Burst(float _time, short _count) { }
         }
     }
 }

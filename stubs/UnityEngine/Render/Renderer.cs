@@ -32,7 +32,6 @@ namespace UnityEngine
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
         public bool flipX { get; set; }
-        public bool flipY { get; set; }
 
         // World AABB of the sprite's rect placed by the transform (position, rotation, lossy scale).
         public override Bounds bounds
@@ -43,7 +42,6 @@ namespace UnityEngine
                 Bounds b = sprite.bounds;
                 Vector3 lo = b.min, hi = b.max;
                 if (flipX) { float t = lo.x; lo.x = -hi.x; hi.x = -t; }
-                if (flipY) { float t = lo.y; lo.y = -hi.y; hi.y = -t; }
                 Vector3 min = new Vector3(float.MaxValue, float.MaxValue, 0f), max = new Vector3(float.MinValue, float.MinValue, 0f);
                 for (int i = 0; i < 4; i++)
                 {
@@ -72,7 +70,6 @@ namespace UnityEngine
             set { var p = new Vector3[System.Math.Max(0, value)]; System.Array.Copy(_positions, p, System.Math.Min(p.Length, _positions.Length)); _positions = p; }
         }
         public void SetPosition(int index, Vector3 position) => _positions[index] = position;
-        public Vector3 GetPosition(int index) => _positions[index];
     }
 
     public class TrailRenderer : Renderer

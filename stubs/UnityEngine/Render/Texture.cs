@@ -2,9 +2,9 @@
 // pixel storage, TextureFormat, FilterMode, TextureWrapMode, Sprite.
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5 }
+    public enum FilterMode { Point, Bilinear }
+    public enum TextureWrapMode { Repeat, Clamp }
 
     public class Texture : Object
     {
@@ -18,14 +18,11 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        Color[] _pixels; // row-major from the bottom row, as GetPixels returns them
-
-        public TextureFormat format { get; private set; }
+        Color[] _pixels; // row-major from the bottom row
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
-            format = textureFormat;
             Reinitialize(width, height);
         }
 
@@ -60,15 +57,6 @@ namespace UnityEngine
         public void SetPixel(int x, int y, Color color)
         {
             if (x >= 0 && y >= 0 && x < _width && y < _height) _pixels[y * _width + x] = color;
-        }
-
-        public Color[] GetPixels() => (Color[])_pixels.Clone();
-
-        public Color32[] GetPixels32()
-        {
-            var r = new Color32[_pixels.Length];
-            for (int i = 0; i < r.Length; i++) r[i] = _pixels[i];
-            return r;
         }
 
         public void SetPixels(Color[] colors) =>
