@@ -38,6 +38,10 @@ namespace HbcuJam.Tests
             Static(typeof(PadInput), "_seatFrame", -1);
             Array.Clear((Array)typeof(PadInput).GetField("_seats", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
             Static(typeof(GameSfx), "_lastCall", -10f);
+            Static(typeof(TeamAIController), "_possTeam", -1);
+            Static(typeof(TeamAIController), "_possDeadline", float.MaxValue);
+            typeof(UnityEngine.Random).GetMethod("InitStateInternal", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { 7 });                 // each run of a test plays the same game
             SceneBuilders.Register();
             Log = new StringWriter();
             Console.SetOut(Log);
@@ -75,6 +79,11 @@ namespace HbcuJam.Tests
         public static GameManager Court(bool mobile = false, string dir = null)
         {
             Boot("GameCourt", dir, mobile);
+            return TipOff();
+        }
+
+        public static GameManager TipOff()
+        {
             Assert.True(Until(() => GameManager.Instance != null && GameManager.Instance.IsQuarterActive
                                     && !GameManager.Instance.HoldClock, 8f), "no tip-off");
             return GameManager.Instance;

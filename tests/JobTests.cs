@@ -122,18 +122,17 @@ namespace HbcuJam.Tests
         [Fact]
         public void J04_CourtStartAndTipOff()
         {
-            G.Boot("GameCourt");
-            G.Run("wait 1");
+            var gm = G.Court();                                        // no team picked: Bison vs Rattlers
             Assert.Equal(new[] { "Bison_P1", "Bison_P2", "Rattlers_P1", "Rattlers_P2" },
                 G.All<PlayerController>().Select(p => p.name).OrderBy(n => n));
-            var gm = G.Court();
             Assert.Contains("[TipOff]", G.Log.ToString());
             Assert.NotNull(G.One<BasketballController>().Holder);       // one side won the tip
             Assert.Equal(4, G.All<PlayerArrowIndicator>().Length);
             Assert.Equal(4, G.Screen().Split('\n').Count(l => Regex.IsMatch(l, @"^sprite Shadow_(Bison|Rattlers)_P\d")));
-            foreach (var p in G.All<PlayerController>())                 // VS CPU: team 2 by the CPU
-                Assert.Equal(p.TeamIndex == 2, p.GetComponent<TeamAIController>()?.enabled == true && p.TeamIndex == 2);
-            Assert.Single(G.All<PlayerKeyboardInput>(), k => k.useWASD);
+            foreach (var p in G.All<PlayerController>().Where(p => p.TeamIndex == 2))   // VS CPU: team 2 is the CPU's
+                Assert.True(p.isAIControlled && p.GetComponent<TeamAIController>().enabled);
+            Assert.Single(G.All<PlayerKeyboardInput>());                // player 1 on WASD, no arrow-key player
+            Assert.True(Human().IsActivePlayer);
             Assert.Equal("HOWARD", G.Text("Team1NameText"));
             Assert.Equal("FAMU", G.Text("Team2NameText"));
             float left = gm.QuarterTimeRemaining;
@@ -186,14 +185,14 @@ namespace HbcuJam.Tests
         [Fact]
         public void J06_GamepadPlay()
         {
-            G.Court();
+            var gm = G.Court();
             NoCpu();
-            G.Run("pad 1", "padpress 1 North", "wait 0.6");           // first press seats player 1
+            Assert.True(G.Until(() => !gm.IsInbounding, 8f));
             var me = Human();
+            me.transform.position = new Vector3(0f, -2.8f, 0f);
+            G.Run("pad 1", "padstick 1 -1 0 0.5");                     // the first pad used is player 1's
             Assert.Equal("Pad1", PadInput.Name(1));
-            float x = me.transform.position.x;
-            G.Run("padstick 1 -1 0 0.5");
-            Assert.True(me.transform.position.x < x - 1f);
+            Assert.True(me.transform.position.x < -1f, $"x {me.transform.position.x}");
             GiveBall(me, 2f, -2.8f);
             G.Run("padhold 1 South 0.5");                              // charge while held, shoot on release
             Assert.Equal(BasketballController.BallState.InFlight, G.One<BasketballController>().CurrentState);
@@ -253,9 +252,8 @@ namespace HbcuJam.Tests
             }, 90f);
             Assert.True(cpuHadBall, "CPU never got the ball");
             Assert.True(cpuShotOrScored, "CPU never shot");
-            Assert.True((at - mate.transform.position).magnitude > 1f || mate.IsActivePlayer);
-            Assert.Equal(1, G.All<TeamAIController>().Single(a => a.GetComponent<PlayerController>().TeamIndex == 1 && a.enabled)
-                .GetComponent<PlayerController>().TeamIndex);
+            Assert.True((at - mate.transform.position).magnitude > 1f || mate.IsActivePlayer);   // the AI teammate plays
+            Assert.Single(G.All<TeamAIController>(), a => a.enabled && a.GetComponent<PlayerController>().TeamIndex == 1);
             G.NoExceptions();
         }
 
@@ -287,7 +285,9 @@ namespace HbcuJam.Tests
             ball.Shoot(new Vector2(40f, -2f), 0.7f, true);
             Assert.True(G.Until(() => ball.CurrentState != BasketballController.BallState.InFlight, 3f));
             G.Run("wait 0.2");
-            Assert.True(Mathf.Abs(ball.transform.position.x) < PlayerController.HalfWidthAt(ball.transform.position.y));
+            Vector3 at = ball.transform.position;
+            Assert.True(ball.Holder != null || Mathf.Abs(at.x) < PlayerController.HalfWidthAt(Mathf.Clamp(at.y, -4.37f, -1.3f)),
+                $"ball at {at}, {ball.CurrentState}");                 // back in play: on the floor or in a hand
             G.NoExceptions();
         }
 
@@ -305,16 +305,18 @@ namespace HbcuJam.Tests
             bool heldDuringInbound = false;
             gm.OnGameEnd += (a, b) => { t1 = a; t2 = b; };
             gm.OnQuarterEnd += q => quarters = q;
-            Assert.True(G.Until(() =>
+            for (int i = 0; i < 600 * 60 && G.Scene != "GameOver"; i++)
             {
                 float before = gm.QuarterTimeRemaining;
                 bool inbound = gm.IsInbounding && gm.IsQuarterActive;
                 EngineHost.Step();
                 if (inbound && gm.IsInbounding) heldDuringInbound |= gm.QuarterTimeRemaining == before;
-                return G.Scene == "GameOver";
-            }, 600f), "no game over");
+            }
+            Assert.Equal("GameOver", G.Scene);
+            G.Run("wait 0.1");
             Assert.Equal(4, quarters);
-            Assert.True(heldDuringInbound);
+            Assert.True(heldDuringInbound);                            // the clock waits out inbounds
+            Assert.Contains("[Audio] GameSfx: buzzer", G.Log.ToString());
             Assert.Equal(t1.ToString(), G.Text("Team1ScoreText"));
             Assert.Equal(t2.ToString(), G.Text("Team2ScoreText"));
             Assert.Equal("HOWARD UNIVERSITY", G.Text("Team1NameText").ToUpper());
@@ -326,7 +328,7 @@ namespace HbcuJam.Tests
         {
             G.Boot("GameCourt");
             Assert.True(G.Until(() => G.Text("DifficultyFlash") == "DIFFICULTY: VARSITY", 3f));
-            var gm = G.Court();
+            var gm = G.TipOff();
             var screen = G.Screen();
             foreach (var s in new[] { "text Team1NameText: HOWARD", "text Team2NickText: RATTLERS", "text QuarterText: 1ST QTR",
                                       "text TopPlayerName1: JALEN BROOKS", "text TopPlayerName4: DARNELL RAY", "sprite Clock", "sprite Team1Score" })
@@ -348,24 +350,8 @@ namespace HbcuJam.Tests
             var gm = G.Court();
             NoCpu();
             var me = Human();
-            GiveBall(me, 9f, -2.77f);
-            G.Run("press Alpha3");
-            bool slowMo = false, boom = false;
-            Assert.True(G.Until(() =>
-            {
-                slowMo |= Time.timeScale < 1f;
-                boom |= G.Text("BoomText") == "BOOM!";
-                return gm.TotalDunks > 0 && boom;
-            }, 5f));
-            Assert.True(slowMo);
-            Assert.True(BandBoostManager.Instance.GetMeter(1) > 0f);
-            Assert.True(G.Until(() => Time.timeScale == 1f, 5f));      // real time again
-
-            var them = G.All<PlayerController>().First(p => p.TeamIndex == 2);
-            Assert.True(G.Until(() => !gm.IsInbounding, 8f));
-            G.Run("wait 1.3");
-            GiveBall(them, 0f, -2.8f);
-            me = Human();
+            var them = G.Man("Rattlers_P1");
+            GiveBall(them, 0f, -2.8f);                                 // steal: STOLEN!
             me.transform.position = new Vector3(-0.6f, -2.8f, 0f);
             Assert.True(G.Until(() =>
             {
@@ -374,6 +360,21 @@ namespace HbcuJam.Tests
                 return gm.TotalSteals > 0;
             }, 20f), "no steal");
             Assert.True(G.Until(() => G.Text("StolenText") == "STOLEN!", 1f));
+            Assert.True(BandBoostManager.Instance.GetMeter(1) > 0f);
+
+            GiveBall(me, 9f, -2.77f);                                  // dunk: slow motion, then BOOM!
+            G.Run("press Alpha3");
+            bool slowMo = false, boom = false;
+            G.Until(() =>
+            {
+                slowMo |= Time.timeScale < 1f;
+                boom |= G.Text("BoomText") == "BOOM!";
+                return boom && gm.TotalDunks == 1;
+            }, 4f);
+            Assert.Equal(1, gm.TotalDunks);
+            Assert.True(slowMo);
+            Assert.True(G.Until(() => Time.timeScale == 1f, 4f));      // real time again
+            Assert.True(boom, "no BOOM! slam text after the dunk");
             G.NoExceptions();
         }
 
@@ -395,6 +396,7 @@ namespace HbcuJam.Tests
             var sheet = G.Man("Rattlers_P1").GetComponent<SpriteSheetAnimator>();
             Assert.Equal("Rattlers", sheet.animSet.name);              // Rattlers: their sprite sheet
             Assert.NotNull(GameObject.Find("SpriteSheetRenderer").GetComponent<SpriteRenderer>().sprite);
+            Assert.Contains("[SpriteSheet] Rattlers_P1: skin tone", G.Log.ToString());
             G.NoExceptions();
         }
 

@@ -77,7 +77,8 @@ namespace HbcuJam.Tests
         {
             Assert.Equal(2, MadeShotFrom(8f, -2.77f));
             Assert.Equal(3, MadeShotFrom(3.5f, -2.77f));
-            Assert.Equal(3, MadeShotFrom(9.5f, -1.35f));   // deep corner: beyond the arc's foreshortened side
+            Assert.Equal(3, MadeShotFrom(9.5f, -1.35f));   // far corner: the arc is foreshortened in depth
+            Assert.Equal(3, MadeShotFrom(4.95f, -4.3f));   // near side: wider floor, measured undistorted
         }
     }
 

@@ -675,6 +675,8 @@ public class PlayerController : MonoBehaviour
             if (o.TeamIndex == TeamIndex || o.DunkContestSkill <= 0f || !o.InContestReach(_dunkStartPos)) continue;
             if (Random.value < o.DunkContestSkill) { _stuffedBy = o; break; }
         }
+        // The slow-motion rise and the BOOM! play out while he is in the air.
+        if (_stuffedBy == null && BigPlayDirector.Instance != null) BigPlayDirector.Instance.PlayDunkSequence(this, TeamColor);
         SetState(PlayerState.Dunking);
         Debug.Log($"[Player] {name} takes off for a{(reverse ? " reverse" : "")} dunk from ({_dunkStartPos.x:F2},{_dunkStartPos.y:F2})");
     }
@@ -737,7 +739,6 @@ public class PlayerController : MonoBehaviour
             gm.AddScore(TeamIndex, 2, PlayerIndex, true);
             gm.RegisterDunk();
         }
-        if (BigPlayDirector.Instance != null) BigPlayDirector.Instance.PlayDunkSequence(this, TeamColor);
         if (BandBoostManager.Instance != null) BandBoostManager.Instance.OnDunk(TeamIndex);
         if (ScreenShake.Instance != null) ScreenShake.Instance.ShakeDunk();
         GameFeelManager feel = FindAnyObjectByType<GameFeelManager>();
