@@ -161,7 +161,7 @@ namespace HbcuJam.Tests
             G.Run("wait 2");
             Assert.True(me.Stamina > tired);                           // refills
             G.Run("hold W 2");
-            Assert.True(me.transform.position.y <= PlayerController.CourtMaxY + 0.01f);   // kept on the court
+            Assert.True(me.transform.position.y <= -1.3f + 0.01f);   // kept on the court
 
             GiveBall(me, 0f, -2.8f);
             G.Run("press G");                                          // pass

@@ -14,9 +14,9 @@ public class PlayerController : MonoBehaviour
 
     // ── Court geometry (shared, static) ───────────────────────
 
-    public const float CourtMinY = -4.37f;       // near sideline (players' feet)
-    public const float CourtMaxY = -1.3f;        // far sideline
-    public const float HoopX = 10.61f;           // rim x of either hoop (team 1 attacks +x)
+    private const float CourtMinY = -4.37f;      // near sideline (players' feet)
+    private const float CourtMaxY = -1.3f;       // far sideline
+    private const float HoopX = 10.61f;          // rim x of either hoop (team 1 attacks +x)
     private const float RimFloorY = -2.77f;      // floor line under both rims
     private const float HalfWidthAtRimLine = 12.0f; // court half width on the rims' floor line
     private const float HalfWidthPerDepth = 0.5f;   // perspective: each unit nearer widens the floor this much per side
