@@ -22,18 +22,17 @@ namespace HbcuJam.Host
         public bool Ended => _quit || EngineHost.QuitRequested;
         bool _quit;
 
-        public const string Help =
+        const string Help =
             "commands: wait S | press KEY | hold KEY S | click NAME | touch X Y S | pad N | unpad N | " +
             "padpress N BUTTON | padhold N BUTTON S | padstick N X Y S | screen | quit";
 
-        /// <summary>Runs one command line. Returns false when the run is over.</summary>
-        public bool Run(string line)
+        /// <summary>Runs one command line.</summary>
+        public void Run(string line)
         {
             var a = (line ?? "").Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-            if (a.Length == 0 || a[0].StartsWith("#")) return !Ended;
+            if (a.Length == 0 || a[0].StartsWith("#")) return;
             try { Execute(a); }
             catch (FormatException e) { Say(e.Message); }
-            return !Ended;
         }
 
         void Execute(string[] a)
@@ -68,7 +67,6 @@ namespace HbcuJam.Host
                 case "padstick": Need(a, 5); PadHold(Pad(a[1]), new GamepadState { leftStick = new Vector2(Num(a[2]), Num(a[3])) }, Seconds(a[4])); break;
                 case "screen": _out.Write(EngineHost.DumpScreen()); _out.Flush(); break;
                 case "quit": Quit(); break;
-                case "help": Say(Help); break;
                 default: Say($"unknown command '{a[0]}'; {Help}"); break;
             }
         }
@@ -81,7 +79,7 @@ namespace HbcuJam.Host
         }
 
         /// <summary>Runs frames for `seconds` of 1/60 s (at least `min`), stopping if the game quits.</summary>
-        public void Frames(float seconds, int min = 0)
+        void Frames(float seconds, int min = 0)
         {
             int count = Math.Max(min, (int)Math.Round(seconds * 60f));
             for (int i = 0; i < count && !EngineHost.QuitRequested; i++) EngineHost.Step();

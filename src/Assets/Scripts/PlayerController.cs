@@ -17,7 +17,7 @@ public class PlayerController : MonoBehaviour
     private const float CourtMinY = -4.37f;      // near sideline (players' feet)
     private const float CourtMaxY = -1.3f;       // far sideline
     private const float HoopX = 10.61f;          // rim x of either hoop (team 1 attacks +x)
-    private const float RimFloorY = -2.77f;      // floor line under both rims
+    private const float RimFloorY = BasketballController.BasketFloorY; // floor line under both rims
     private const float HalfWidthAtRimLine = 12.0f; // court half width on the rims' floor line
     private const float HalfWidthPerDepth = 0.5f;   // perspective: each unit nearer widens the floor this much per side
     private const float CourtEdgeMargin = 0.3f;     // a body stays this far inside the court edge
@@ -176,7 +176,8 @@ public class PlayerController : MonoBehaviour
     public bool IsJumping => Time.time - _jumpStart < jumpDuration;
     public bool IsChargingShot => _charging;
     public bool IsSlamming => _dunkPhase == DunkPhase.Slam;
-    public bool IsHeatMode { get; private set; }
+    public bool IsHeatMode => GameManager.Instance != null && PlayerIndex >= 0   // GameManager keeps who is on fire
+                              && PlayerIndex < GameManager.PlayersPerGame && GameManager.Instance.HeatMode[PlayerIndex];
     public bool IsTurboActive => _turboHeld && Stamina > 0f;
     public bool ScriptedMovement => _scripted;
     public float Stamina { get; private set; } = 100f;
@@ -880,19 +881,13 @@ public class PlayerController : MonoBehaviour
     /// turbo costs no stamina.</summary>
     public void ActivateHeatMode()
     {
-        if (IsHeatMode) return;
-        IsHeatMode = true;
         if (AudioManager.Instance != null) AudioManager.Instance.StartHeatModeMusic();
         Debug.Log($"[Player] {name} is ON FIRE");
     }
 
     public void EndHeatMode()
     {
-        if (!IsHeatMode) return;
-        IsHeatMode = false;
-        bool anyOnFire = false;
-        foreach (PlayerController p in FindObjectsByType<PlayerController>(FindObjectsSortMode.None))
-            if (p.IsHeatMode) anyOnFire = true;
+        bool anyOnFire = GameManager.Instance != null && System.Array.IndexOf(GameManager.Instance.HeatMode, true) >= 0;
         if (!anyOnFire && AudioManager.Instance != null) AudioManager.Instance.StopHeatModeMusic();
         Debug.Log($"[Player] {name} cools off");
     }
