@@ -1,4 +1,4 @@
-// The host's commands (SCENES.md, "Host commands"): one line in, frames and input out.
+// The host's commands (the README's command table): one line in, frames and input out.
 // Between commands no frames run, so a run is repeatable.
 using System;
 using System.Collections.Generic;
@@ -23,8 +23,9 @@ namespace HbcuJam.Host
         bool _quit;
 
         const string Help =
-            "commands: wait S | press KEY | hold KEY S | click NAME | touch X Y S | pad N | unpad N | " +
-            "padpress N BUTTON | padhold N BUTTON S | padstick N X Y S | screen | quit";
+            "commands: wait S | press KEY | hold KEY[+KEY...] S | click NAME | touch X Y S [X2 Y2] [+ X Y S [X2 Y2]...] | " +
+            "pad N | unpad N | padpress N BUTTON | padhold N BUTTON[+BUTTON...] S | padstick N X Y S [BUTTON[+BUTTON...]] | " +
+            "slide NAME VALUE | screen | quit";
 
         /// <summary>Runs one command line.</summary>
         public void Run(string line)
@@ -40,17 +41,11 @@ namespace HbcuJam.Host
             switch (a[0].ToLowerInvariant())
             {
                 case "wait": Need(a, 2); Frames(Seconds(a[1])); break;
-                case "press": Need(a, 2); Key(Parse<KeyCode>(a[1]), 0f); break;
-                case "hold": Need(a, 3); Key(Parse<KeyCode>(a[1]), Seconds(a[2])); break;
+                case "press": Need(a, 2); Keys(a[1], 0f); break;
+                case "hold": Need(a, 3); Keys(a[1], Seconds(a[2])); break;
                 case "click": Need(a, 2); Click(string.Join(" ", a, 1, a.Length - 1)); break;
-                case "touch":
-                    Need(a, 4);
-                    var p = new Vector2(Num(a[1]), Num(a[2]));
-                    EngineHost.SetTouch(0, p, true);
-                    Frames(Seconds(a[3]), 1);
-                    EngineHost.SetTouch(0, p, false);
-                    Frames(0f, 1);
-                    break;
+                case "touch": Need(a, 4); Touches(string.Join(" ", a, 1, a.Length - 1)); break;
+                case "slide": Need(a, 3); Slide(a[1], Num(a[2])); break;
                 case "pad":
                     Need(a, 2);
                     int n = Index(a[1]);
@@ -62,9 +57,13 @@ namespace HbcuJam.Host
                     InputSystem.RemoveDevice(Pad(a[1]));
                     _pads.Remove(Index(a[1]));
                     break;
-                case "padpress": Need(a, 3); PadHold(Pad(a[1]), new GamepadState().WithButton(Parse<GamepadButton>(a[2])), 0f); break;
-                case "padhold": Need(a, 4); PadHold(Pad(a[1]), new GamepadState().WithButton(Parse<GamepadButton>(a[2])), Seconds(a[3])); break;
-                case "padstick": Need(a, 5); PadHold(Pad(a[1]), new GamepadState { leftStick = new Vector2(Num(a[2]), Num(a[3])) }, Seconds(a[4])); break;
+                case "padpress": Need(a, 3); PadHold(Pad(a[1]), Buttons(a[2], default), 0f); break;
+                case "padhold": Need(a, 4); PadHold(Pad(a[1]), Buttons(a[2], default), Seconds(a[3])); break;
+                case "padstick":
+                    Need(a, 5);
+                    var stick = new GamepadState { leftStick = new Vector2(Num(a[2]), Num(a[3])) };
+                    PadHold(Pad(a[1]), a.Length > 5 ? Buttons(a[5], stick) : stick, Seconds(a[4]));
+                    break;
                 case "screen": _out.Write(EngineHost.DumpScreen()); _out.Flush(); break;
                 case "quit": Quit(); break;
                 default: Say($"unknown command '{a[0]}'; {Help}"); break;
@@ -85,13 +84,55 @@ namespace HbcuJam.Host
             for (int i = 0; i < count && !EngineHost.QuitRequested; i++) EngineHost.Step();
         }
 
-        // Down for the held time (one frame for a press), then up for one frame so the release is seen.
-        void Key(KeyCode key, float seconds)
+        // Keys joined with '+' down together for the held time (one frame for a press), then up for
+        // one frame so the release is seen.
+        void Keys(string names, float seconds)
         {
-            EngineHost.SetKey(key, true);
+            var keys = Array.ConvertAll(names.Split('+'), Parse<KeyCode>);
+            foreach (var k in keys) EngineHost.SetKey(k, true);
             Frames(seconds, 1);
-            EngineHost.SetKey(key, false);
+            foreach (var k in keys) EngineHost.SetKey(k, false);
             Frames(0f, 1);
+        }
+
+        // Fingers joined with '+', each "X Y S [X2 Y2]" and its own finger id, all put down on the
+        // same frame: each is held S seconds, sliding in a straight line to X2,Y2 if given, then
+        // lifted (the frame after its last one sees it end).
+        void Touches(string specs)
+        {
+            var fingers = new List<(Vector2 from, Vector2 to, int frames)>();
+            foreach (var spec in specs.Split('+'))
+            {
+                var f = spec.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                if (f.Length != 3 && f.Length != 5) throw new FormatException($"'touch' takes X Y S [X2 Y2] a finger; {Help}");
+                var from = new Vector2(Num(f[0]), Num(f[1]));
+                var to = f.Length == 5 ? new Vector2(Num(f[3]), Num(f[4])) : from;
+                fingers.Add((from, to, Math.Max(1, (int)Math.Round(Seconds(f[2]) * 60f))));
+            }
+            int last = 0;
+            foreach (var f in fingers) last = Math.Max(last, f.frames);
+            for (int frame = 0; frame <= last && !EngineHost.QuitRequested; frame++)
+            {
+                for (int id = 0; id < fingers.Count; id++)
+                {
+                    var (from, to, frames) = fingers[id];
+                    if (frame < frames) EngineHost.SetTouch(id, Vector2.Lerp(from, to, frames > 1 ? frame / (frames - 1f) : 1f), true);
+                    else if (frame == frames) EngineHost.SetTouch(id, to, false);
+                }
+                EngineHost.Step();
+            }
+        }
+
+        // Sets the active, interactable Slider on the GameObject NAME as a drag would (onValueChanged fires).
+        void Slide(string name, float value)
+        {
+            foreach (var s in UnityEngine.Object.FindObjectsByType<Slider>(FindObjectsSortMode.None))
+                if (s.gameObject.name == name && s.isActiveAndEnabled && s.interactable)
+                {
+                    s.value = value;
+                    return;
+                }
+            Say($"no active slider '{name}'");
         }
 
         void PadHold(Gamepad pad, GamepadState state, float seconds)
@@ -125,6 +166,12 @@ namespace HbcuJam.Host
         static void Need(string[] a, int count)
         {
             if (a.Length < count) throw new FormatException($"'{a[0]}' needs {count - 1} argument(s); {Help}");
+        }
+        // Buttons joined with '+' pressed on top of `state`.
+        static GamepadState Buttons(string names, GamepadState state)
+        {
+            foreach (var b in names.Split('+')) state = state.WithButton(Parse<GamepadButton>(b));
+            return state;
         }
         static T Parse<T>(string s) where T : struct
         {

@@ -1,5 +1,5 @@
 // hbcujam: starts the game on the engine stand-in and plays it from commands on standard input.
-// Usage: dotnet run --project host -- [-scene NAME] [-mobile] [game arguments, e.g. -padselftest]
+// Usage: dotnet run --project host -- [-scene NAME] [-mobile] [-seed N] [game arguments, e.g. -padselftest]
 using System;
 using System.IO;
 using UnityEngine;
@@ -16,6 +16,7 @@ namespace HbcuJam.Host
             {
                 if (args[i] == "-mobile") mobile = true;
                 else if (args[i] == "-scene" && i + 1 < args.Length) scene = args[++i];
+                else if (args[i] == "-seed" && i + 1 < args.Length && int.TryParse(args[i + 1], out int seed)) EngineHost.RandomSeed = seed;
             }
 
             // Prefs live under the user's home, like Application.persistentDataPath.

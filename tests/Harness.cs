@@ -40,8 +40,7 @@ namespace HbcuJam.Tests
             Static(typeof(GameSfx), "_lastCall", -10f);
             Static(typeof(TeamAIController), "_possTeam", -1);
             Static(typeof(TeamAIController), "_possDeadline", float.MaxValue);
-            typeof(UnityEngine.Random).GetMethod("InitStateInternal", BindingFlags.NonPublic | BindingFlags.Static)
-                .Invoke(null, new object[] { 7 });                 // each run of a test plays the same game
+            EngineHost.RandomSeed = 7;                            // each run of a test plays the same game
             SceneBuilders.Register();
             Log = new StringWriter();
             Console.SetOut(Log);
@@ -52,7 +51,7 @@ namespace HbcuJam.Tests
         static void Static(Type t, string field, object v) =>
             t.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, v);
 
-        /// <summary>Host command lines (SCENES.md, "Host commands").</summary>
+        /// <summary>Host command lines (the README's command table).</summary>
         public static void Run(params string[] lines)
         {
             foreach (var l in lines) s_host.Run(l);

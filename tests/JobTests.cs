@@ -1,5 +1,5 @@
-// One test per job of ../shared/JOBS.md: the host's scene builders load the scene, frames are
-// stepped, input is given as SCENES.md gives it, and the result is read from the game.
+// One test per job of the game: the host's scene builders load the scene, frames are stepped,
+// input is given with the host's commands (the README's table), and the result is read from the game.
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -58,8 +58,9 @@ namespace HbcuJam.Tests
             G.Boot("MainMenu", dir);
             G.Run("click SettingsButton", "wait 0.1");
             Assert.Equal("Settings", G.Scene);
-            GameObject.Find("MusicSlider").GetComponent<Slider>().value = 0.35f;
+            G.Run("slide MusicSlider 0.35");
             Assert.Equal("35%", G.Text("MusicValueText"));
+            Assert.Contains("slider MusicSlider: 0.35", G.Screen());
             G.Run("click Quarter1Button", "click TwoPlayerButton", "click LegendButton");
             Assert.Equal(60f, GameSession.QuarterLength);
             Color on = GameObject.Find("Quarter1Button").GetComponent<Image>().color;
@@ -128,6 +129,7 @@ namespace HbcuJam.Tests
             Assert.Contains("[TipOff]", G.Log.ToString());
             Assert.NotNull(G.One<BasketballController>().Holder);       // one side won the tip
             Assert.Equal(4, G.All<PlayerArrowIndicator>().Length);
+            Assert.Equal(new Color(1f, 0.84f, 0f), Human().transform.Find("PlayerArrow").GetComponent<SpriteRenderer>().color);
             Assert.Equal(4, G.Screen().Split('\n').Count(l => Regex.IsMatch(l, @"^sprite Shadow_(Bison|Rattlers)_P\d")));
             foreach (var p in G.All<PlayerController>().Where(p => p.TeamIndex == 2))   // VS CPU: team 2 is the CPU's
                 Assert.True(p.isAIControlled && p.GetComponent<TeamAIController>().enabled);
@@ -151,9 +153,7 @@ namespace HbcuJam.Tests
             G.Run("hold D 0.5");
             float walked = me.transform.position.x + 3f;
             Assert.True(walked > 1.5f, $"walked {walked}");
-            EngineHost.SetKey(KeyCode.LeftShift, true);                // turbo: faster, drains stamina
-            G.Run("hold A 0.5");
-            EngineHost.SetKey(KeyCode.LeftShift, false);
+            G.Run("hold A+LeftShift 0.5");                             // turbo: faster, drains stamina
             float ran = -3f + walked - me.transform.position.x;
             Assert.True(ran > walked * 1.2f, $"turbo {ran} vs {walked}");
             float tired = me.Stamina;
@@ -213,22 +213,17 @@ namespace HbcuJam.Tests
             Assert.NotNull(GameObject.Find("TouchControlsCanvas"));
             var me = Human();
             me.transform.position = new Vector3(0f, -2.8f, 0f);
-            EngineHost.SetTouch(1, new Vector2(300f, 300f), true);     // thumb down, then drag right
-            G.Run("wait 0.1");
-            EngineHost.SetTouch(1, new Vector2(500f, 300f), true);
-            G.Run("wait 0.5");
-            EngineHost.SetTouch(1, new Vector2(500f, 300f), false);
-            G.Run("wait 0.1");
-            Assert.True(me.transform.position.x > 1f, $"x {me.transform.position.x}");
-
+            G.Run("touch 300 300 0.6 500 300");                        // thumb down, then drag right
+            float dragged = me.transform.position.x;
+            Assert.True(dragged > 1f, $"x {dragged}");
             Vector2 Pad(string n) => GameObject.Find(n).transform.position;
+            me.transform.position = new Vector3(0f, -2.8f, 0f);        // the same drag, a second finger on TURBO
+            G.Run($"touch 300 300 0.6 500 300 + {Pad("TURBO").x} {Pad("TURBO").y} 0.6");
+            Assert.True(me.transform.position.x > dragged * 1.2f, $"turbo x {me.transform.position.x} vs {dragged}");
+
             GiveBall(me, 0f, -2.8f);
             G.Run($"touch {Pad("PASS").x} {Pad("PASS").y} 0.1");
             Assert.Equal(BasketballController.BallState.Passing, G.One<BasketballController>().CurrentState);
-            EngineHost.SetTouch(2, Pad("TURBO"), true);
-            G.Run("wait 0.1");
-            Assert.True(PadInput.Held(1, PadInput.Button.Turbo));
-            EngineHost.SetTouch(2, Pad("TURBO"), false);
             G.Run($"touch {Pad("II").x} {Pad("II").y} 0.1");
             Assert.True(PauseMenu.IsPaused);
             G.Run("touch 960 540 0.1");                                // a tap resumes
@@ -241,10 +236,14 @@ namespace HbcuJam.Tests
         {
             var gm = G.Court();
             var mate = G.All<PlayerController>().First(p => p.TeamIndex == 1 && !p.IsActivePlayer);
-            Vector3 at = mate.transform.position;
+            Vector3 last = mate.transform.position;
+            float aiRan = 0f;                                          // his steps while the AI runs him
             bool cpuHadBall = false, cpuShotOrScored = false;
             G.Until(() =>
             {
+                float step = (mate.transform.position - last).magnitude;
+                if (mate.isAIControlled && step < 0.5f) aiRan += step;
+                last = mate.transform.position;
                 var h = G.One<BasketballController>().Holder;
                 cpuHadBall |= h != null && h.TeamIndex == 2 && !gm.IsInbounding;
                 cpuShotOrScored |= gm.Team2Score > 0 || Regex.IsMatch(G.Log.ToString(), @"Rattlers_P\d shoots");
@@ -252,7 +251,7 @@ namespace HbcuJam.Tests
             }, 90f);
             Assert.True(cpuHadBall, "CPU never got the ball");
             Assert.True(cpuShotOrScored, "CPU never shot");
-            Assert.True((at - mate.transform.position).magnitude > 1f || mate.IsActivePlayer);   // the AI teammate plays
+            Assert.True(aiRan > 1f, $"the AI teammate ran {aiRan}");
             Assert.Single(G.All<TeamAIController>(), a => a.enabled && a.GetComponent<PlayerController>().TeamIndex == 1);
             G.NoExceptions();
         }
@@ -362,6 +361,8 @@ namespace HbcuJam.Tests
             Assert.True(G.Until(() => G.Text("StolenText") == "STOLEN!", 1f));
             Assert.True(BandBoostManager.Instance.GetMeter(1) > 0f);
 
+            var cam = Camera.main.transform;
+            float z = cam.position.z;
             GiveBall(me, 9f, -2.77f);                                  // dunk: slow motion, then BOOM!
             G.Run("press Alpha3");
             bool slowMo = false, boom = false;
@@ -375,6 +376,16 @@ namespace HbcuJam.Tests
             Assert.True(slowMo);
             Assert.True(G.Until(() => Time.timeScale == 1f, 4f));      // real time again
             Assert.True(boom, "no BOOM! slam text after the dunk");
+            G.Run("wait 3");
+            Assert.Equal(z, cam.position.z);                           // the dunk's shake leaves the camera where it was
+
+            Assert.True(G.Until(() => !gm.IsInbounding, 8f));
+            GiveBall(me, 2f, -2.8f);                                   // a shot zooms out, and back in once it is over
+            G.Run("press Alpha2");
+            Assert.True(G.Until(() => G.One<BasketballController>().CurrentState == BasketballController.BallState.InFlight, 1.5f));
+            Assert.True(G.Until(() => G.One<BasketballController>().CurrentState != BasketballController.BallState.InFlight, 4f));
+            G.Run("wait 3");
+            Assert.Equal(3.6f, Camera.main.orthographicSize, 2);// DBG
             G.NoExceptions();
         }
 
@@ -406,9 +417,9 @@ namespace HbcuJam.Tests
             string dir = G.NewDir();
             G.Boot("MainMenu", dir);
             GameSession.MusicVolume = 0.5f;
-            UnityEngine.SceneManagement.SceneManager.LoadScene("GameOver");
-            G.Run("wait 0.1", "click MainMenuButton", "wait 0.1");
-            Assert.Contains("[Audio] AudioManager: MainMenuTheme", G.Log.ToString());
+            G.Run("wait 0.1", "click SettingsButton", "wait 1", "press Escape", "wait 1");   // there and back: no restart
+            Assert.Equal("MainMenu", G.Scene);
+            Assert.Single(Regex.Matches(G.Log.ToString(), @"\[Audio\] AudioManager: MainMenuTheme"));
 
             var gm = G.Court(dir: dir);
             var music = GameObject.Find("GameMusic").GetComponent<AudioSource>();
@@ -477,6 +488,9 @@ namespace HbcuJam.Tests
             G.Run("press Escape", "wait 1");
             Assert.False(PauseMenu.IsPaused);
             Assert.True(gm.QuarterTimeRemaining < clock);
+            Time.timeScale = 0.3f;                                     // paused in slow motion: resumes in it
+            G.Run("press Escape", "press Escape");
+            Assert.Equal(0.3f, Time.timeScale);
             G.NoExceptions();
         }
 

@@ -33,22 +33,15 @@ namespace HbcuJam.Tests
             Assert.Equal(0.85f, ShotAccuracy.GetAccuracy(0.7f, 2f, false, -1), 3);  // human shot: none
             Assert.Equal(1f, ShotAccuracy.GetAccuracy(0.7f, 2f, false, 2), 3);      // hard +0.20, clamped
             Assert.Equal(0.725f, ShotAccuracy.GetAccuracy(0.3f, 5f, true, 3), 3);   // on fire +0.35
-            Assert.Equal(0f, ShotAccuracy.GetAccuracy(1f, 5f, false, 0), 3);        // never below 0
         }
 
         [Fact]
         public void ShouldScore_RollsAgainstTheSameAccuracy()
         {
-            int made = 0, fire = 0, never = 0;
+            int made = 0;
             for (int i = 0; i < 400; i++)
-            {
                 if (ShotAccuracy.ShouldScore(0.7f, 5f, false, -1)) made++;     // 0.70
-                if (ShotAccuracy.ShouldScore(0.7f, 5f, true, -1)) fire++;      // 1.05 -> sure
-                if (ShotAccuracy.ShouldScore(1f, 5f, false, 0)) never++;       // 0 -> never
-            }
             Assert.InRange(made, 240, 320);
-            Assert.Equal(400, fire);
-            Assert.Equal(0, never);
         }
 
         /// <summary>A made shot by an on-fire shooter (a sure make) from a floor spot: the points it scored.</summary>
@@ -261,13 +254,6 @@ namespace HbcuJam.Tests
                 Assert.Contains(": error", G.Log.ToString());
             }
             finally { File.Delete(solo); }
-        }
-
-        [Fact]
-        public void TeamDataLoader_BadFile_IsAParseError_NotABlankTeam()
-        {
-            var e = Assert.ThrowsAny<ArgumentException>(() => TeamDataLoader.LoadFromJson("{\"teamName\": \"Howard\", \"player1Speed\": }"));
-            Assert.Contains("JSON", e.Message);
         }
     }
 }

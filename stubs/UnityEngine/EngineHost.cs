@@ -26,6 +26,8 @@ namespace UnityEngine
             set { if (value != s_dataPath) { s_dataPath = value; PlayerPrefs.Reload(); s_prefsLoaded = true; } }
         }
         public static bool MobilePlatform { get; set; }
+        /// <summary>Seed of UnityEngine.Random at boot; null seeds it from the clock, as each start of Unity differs.</summary>
+        public static int? RandomSeed { get; set; }
         public static string[] CommandLine { get; set; } = Environment.GetCommandLineArgs();
         public static bool QuitRequested { get; private set; }
         public static int ExitCode { get; private set; }
@@ -69,6 +71,7 @@ namespace UnityEngine
         public static void Boot(string firstScene)
         {
             if (!s_prefsLoaded) { PlayerPrefs.Reload(); s_prefsLoaded = true; }
+            Random.InitStateInternal(RandomSeed ?? (int)DateTime.UtcNow.Ticks);
             int index = SceneIndex(firstScene);
             if (index < 0) { Debug.LogError($"Scene '{firstScene}' couldn't be loaded because it has not been added to the build settings."); return; }
             SceneManager._active = new Scene(++s_nextHandle, firstScene);

@@ -155,6 +155,7 @@ public class PlayerController : MonoBehaviour
     private float _chargeStart;
     private float _releaseAt;
     private float _shotFollowUntil = -10f;
+    private bool _shotUp;              // his shot is in the air: the camera is told when it is over
     private Vector2 _lastReleasePos;
 
     private float _jumpStart = -10f;
@@ -315,6 +316,11 @@ public class PlayerController : MonoBehaviour
         BasketballController ball = Ball;
         // The ball went to someone else (steal, reset, inbound hand-over): he no longer has it.
         if (_hasBall && ball != null && ball.Owner != this) DropPossession();
+        if (_shotUp && (ball == null || ball.CurrentState != BasketballController.BallState.InFlight))
+        {
+            _shotUp = false;
+            if (_camera != null) _camera.OnShotResolved();
+        }
 
         ReadPadShoot();
         if (_charging && Time.time >= _releaseAt) LaunchShot();
@@ -618,6 +624,7 @@ public class PlayerController : MonoBehaviour
 
         if (_camera == null) _camera = FindAnyObjectByType<CameraController>();
         if (_camera != null) _camera.OnShotLaunched();
+        _shotUp = true;
     }
 
     private Vector3 DefaultShotBallPosition()

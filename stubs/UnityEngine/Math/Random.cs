@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity engine core): Random (fixed seed, so runs repeat).
+// Stand-in for UnityEngine (Unity engine core): Random (seeded by EngineHost.Boot).
 using System;
 
 namespace UnityEngine
@@ -6,7 +6,7 @@ namespace UnityEngine
     public static class Random
     {
         static System.Random _rng = new System.Random(12345);
-        // Stand-in helper (not Unity API): reseed, e.g. from EngineHost.Reset.
+        // Stand-in helper (not Unity API): reseed, from EngineHost.Boot.
         internal static void InitStateInternal(int seed) => _rng = new System.Random(seed);
 
         public static float value => (float)_rng.NextDouble();

@@ -12,13 +12,14 @@ namespace UnityEngine
         public float nearClipPlane { get; } = 0.3f;
         public float aspect => Screen.height > 0 ? (float)Screen.width / Screen.height : 1f;
 
-        // The first enabled Camera on an active GameObject tagged "MainCamera", or null.
+        // The first enabled Camera on an active GameObject tagged "MainCamera", or null; a camera
+        // counts from its activation on, so a parent's Awake already finds it.
         public static Camera main
         {
             get
             {
                 foreach (var c in FindObjectsByType<Camera>(FindObjectsSortMode.None))
-                    if (c.isActiveAndEnabled && c.tag == "MainCamera") return c;
+                    if (c.enabled && c.gameObject.activeInHierarchy && c.tag == "MainCamera") return c;
                 return null;
             }
         }

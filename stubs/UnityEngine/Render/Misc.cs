@@ -30,8 +30,15 @@ namespace UnityEngine
 
     public static class ScreenCapture
     {
-        // Writes the host's screen dump (EngineHost.DumpScreen) as the "screenshot".
-        public static void CaptureScreenshot(string filename) =>
-            System.IO.File.WriteAllText(filename, EngineHost.DumpScreen());
+        // Writes the host's screen dump (EngineHost.DumpScreen) as the "screenshot"; a file that
+        // can't be written is logged as an error, not thrown.
+        public static void CaptureScreenshot(string filename)
+        {
+            try { System.IO.File.WriteAllText(filename, EngineHost.DumpScreen()); }
+            catch (System.Exception e) when (e is System.IO.IOException || e is System.UnauthorizedAccessException)
+            {
+                Debug.LogError($"Failed to store screen shot ({filename}): {e.Message}");
+            }
+        }
     }
 }

@@ -14,6 +14,7 @@ public class PauseMenu : MonoBehaviour
     public static bool BlocksInput => IsPaused || _closedFrame == Time.frameCount;
 
     private static int _closedFrame = -1;
+    private float _resumeScale = 1f;
 
     private GameObject _overlay;
 
@@ -41,8 +42,11 @@ public class PauseMenu : MonoBehaviour
 
     private void LateUpdate()
     {
-        // Slow-motion sequences put the time scale back themselves; keep it stopped.
-        if (IsPaused) Time.timeScale = 0f;
+        // Slow-motion sequences put the time scale back themselves; keep it stopped, and
+        // resume at the scale they set.
+        if (!IsPaused) return;
+        if (Time.timeScale > 0f) _resumeScale = Time.timeScale;
+        Time.timeScale = 0f;
     }
 
     private void OnDestroy()
@@ -55,7 +59,8 @@ public class PauseMenu : MonoBehaviour
     private void SetPaused(bool paused)
     {
         IsPaused = paused;
-        Time.timeScale = paused ? 0f : 1f;
+        if (paused) _resumeScale = Time.timeScale;
+        Time.timeScale = paused ? 0f : _resumeScale;
         if (!paused) _closedFrame = Time.frameCount;
         _overlay.SetActive(paused);
         Debug.Log(paused ? "[Pause] Game paused" : "[Pause] Game resumed");
