@@ -126,13 +126,8 @@ namespace HbcuJam.Host
         // Sets the active, interactable Slider on the GameObject NAME as a drag would (onValueChanged fires).
         void Slide(string name, float value)
         {
-            foreach (var s in UnityEngine.Object.FindObjectsByType<Slider>(FindObjectsSortMode.None))
-                if (s.gameObject.name == name && s.isActiveAndEnabled && s.interactable)
-                {
-                    s.value = value;
-                    return;
-                }
-            Say($"no active slider '{name}'");
+            if (Active<Slider>(name) is Slider s) s.value = value;
+            else Say($"no active slider '{name}'");
         }
 
         void PadHold(Gamepad pad, GamepadState state, float seconds)
@@ -146,13 +141,16 @@ namespace HbcuJam.Host
         // Invokes onClick of the active, interactable Button on the GameObject NAME, as a click would.
         void Click(string name)
         {
-            foreach (var b in UnityEngine.Object.FindObjectsByType<Button>(FindObjectsSortMode.None))
-                if (b.gameObject.name == name && b.isActiveAndEnabled && b.interactable)
-                {
-                    b.onClick.Invoke();
-                    return;
-                }
-            Say($"no active button '{name}'");
+            if (Active<Button>(name) is Button b) b.onClick.Invoke();
+            else Say($"no active button '{name}'");
+        }
+
+        // The active, interactable control of type T on the GameObject NAME, or null.
+        static T Active<T>(string name) where T : Selectable
+        {
+            foreach (var c in UnityEngine.Object.FindObjectsByType<T>(FindObjectsSortMode.None))
+                if (c.gameObject.name == name && c.isActiveAndEnabled && c.interactable) return c;
+            return null;
         }
 
         Gamepad Pad(string n)

@@ -385,7 +385,7 @@ namespace HbcuJam.Tests
             Assert.True(G.Until(() => G.One<BasketballController>().CurrentState == BasketballController.BallState.InFlight, 1.5f));
             Assert.True(G.Until(() => G.One<BasketballController>().CurrentState != BasketballController.BallState.InFlight, 4f));
             G.Run("wait 3");
-            Assert.Equal(3.6f, Camera.main.orthographicSize, 2);// DBG
+            Assert.Equal(3.6f, Camera.main.orthographicSize, 2);
             G.NoExceptions();
         }
 
