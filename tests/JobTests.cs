@@ -48,6 +48,11 @@ namespace HbcuJam.Tests
             Assert.True(G.Until(() => G.Scene == "MainMenu", 0.6f));
             Assert.Equal(2, QualitySettings.GetQualityLevel());
             Assert.DoesNotContain("Auto-detected", G.Log.ToString());
+            DevicePerformanceDetector.SetQuality(0);                  // low twice: 75% of the full size once
+            DevicePerformanceDetector.SetQuality(0);
+            Assert.Equal(1440, Screen.width);
+            DevicePerformanceDetector.SetQuality(2);                  // and the full size back
+            Assert.Equal(1920, Screen.width);
             G.NoExceptions();
         }
 
@@ -287,6 +292,12 @@ namespace HbcuJam.Tests
             Vector3 at = ball.transform.position;
             Assert.True(ball.Holder != null || Mathf.Abs(at.x) < PlayerController.HalfWidthAt(Mathf.Clamp(at.y, -4.37f, -1.3f)),
                 $"ball at {at}, {ball.CurrentState}");                 // back in play: on the floor or in a hand
+
+            int team2 = gm.Team2Score;                                 // a team-2 dunk after a weak, long shot
+            ball.Shoot(new Vector2(40f, -2f), 0f, true);
+            ball.StartDunk(2, 2, false);
+            Assert.True(ball.transform.position.x < 0f);               // at its own, left basket
+            Assert.True(G.Until(() => gm.Team2Score == team2 + 2, 2f));
             G.NoExceptions();
         }
 
@@ -386,6 +397,18 @@ namespace HbcuJam.Tests
             Assert.True(G.Until(() => G.One<BasketballController>().CurrentState != BasketballController.BallState.InFlight, 4f));
             G.Run("wait 3");
             Assert.Equal(3.6f, Camera.main.orthographicSize, 2);
+
+            var bpd = BigPlayDirector.Instance;                        // the shot clock buzzer cuts a dunk's slow motion short
+            bpd.PlayDunkSequence(me, Color.white);
+            G.Run("wait 0.1");
+            Assert.True(Time.timeScale < 1f);
+            bpd.PlayShotClockBuzzer();
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Equal(3.6f, Camera.main.orthographicSize, 2);
+            int poss = gm.Possession;
+            bpd.PlayDunkSequence(me, Color.white);                     // a dunk mid-buzzer leaves it its switch
+            G.Run("wait 0.5");
+            Assert.NotEqual(poss, gm.Possession);
             G.NoExceptions();
         }
 
@@ -420,6 +443,18 @@ namespace HbcuJam.Tests
             G.Run("wait 0.1", "click SettingsButton", "wait 1", "press Escape", "wait 1");   // there and back: no restart
             Assert.Equal("MainMenu", G.Scene);
             Assert.Single(Regex.Matches(G.Log.ToString(), @"\[Audio\] AudioManager: MainMenuTheme"));
+            var am = AudioManager.Instance;                            // fight songs crossfade on the music pair A, B
+            var pair = am.GetComponents<AudioSource>();
+            var teams = Resources.LoadAll<TextAsset>("TeamData").Select(t => TeamDataLoader.LoadFromJson(t.text)).ToArray();
+            am.PlayFightSong(teams[0]);
+            G.Run("wait 2");
+            am.PlayMainMenuMusic();                                    // back at the menu after one crossfade
+            am.PlayFightSong(teams[1]);
+            G.Run("wait 0.5");
+            Assert.Equal("MainMenuTheme", pair[0].clip.name);          // the menu song fades out under it
+            am.StopMusic();                                            // a crossfade cut short stops both songs
+            G.Run("wait 2");
+            Assert.False(pair[0].isPlaying || pair[1].isPlaying);
 
             var gm = G.Court(dir: dir);
             var music = GameObject.Find("GameMusic").GetComponent<AudioSource>();

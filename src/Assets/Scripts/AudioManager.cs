@@ -214,6 +214,7 @@ public class AudioManager : MonoBehaviour
     public void StopMusic()
     {
         if (_crossfadeCoroutine != null) StopCoroutine(_crossfadeCoroutine);
+        InactiveMusicSource().Stop(); // the outgoing song of a crossfade cut short
         _crossfadeCoroutine = StartCoroutine(FadeOut(ActiveMusicSource(), crossfadeDuration));
     }
 
@@ -290,7 +291,9 @@ public class AudioManager : MonoBehaviour
         if (musicSourceA != null && musicSourceA.clip == mainMenuMusic && musicSourceA.isPlaying)
             return;
 
-        // Stop whatever else is playing first
+        // Stop whatever else is playing first; the menu music plays on A
+        if (_crossfadeCoroutine != null) StopCoroutine(_crossfadeCoroutine);
+        _musicSourceAActive = true;
         if (musicSourceA != null) musicSourceA.Stop();
         if (musicSourceB != null) musicSourceB.Stop();
 

@@ -108,6 +108,8 @@ public class BasketballAI : MonoBehaviour
 
     private void OffenseDecision()
     {
+        if (_player.IsChargingShot) return; // its release is already scheduled
+
         float distToHoop = hoopTransform != null
             ? Vector2.Distance(transform.position, hoopTransform.position)
             : 999f;

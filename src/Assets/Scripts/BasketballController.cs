@@ -183,8 +183,8 @@ public class BasketballController : MonoBehaviour
 
     void LateUpdate()
     {
-        // Child-parenting applies parent scale; re-apply after parenting
-        if (CurrentState != BallState.Passing && transform.localScale != _correctScale)
+        // Child-parenting applies parent scale; re-apply after parenting (a held ball's is FollowOwner's squash)
+        if (CurrentState != BallState.Passing && CurrentState != BallState.Held && transform.localScale != _correctScale)
             transform.localScale = _correctScale;
         // Keep the ball upright regardless of travel direction/parenting.
         transform.rotation = Quaternion.identity;
@@ -341,8 +341,8 @@ public class BasketballController : MonoBehaviour
     {
         if (Owner == null) return;
 
-        // If the owner is dunking, do nothing; the dunk drives the ball
-        if (Owner.CurrentState == PlayerController.PlayerState.Dunking) return;
+        // If the owner is dunking, the dunk drives the ball; it keeps its own size
+        if (Owner.CurrentState == PlayerController.PlayerState.Dunking) { transform.localScale = _correctScale; return; }
 
         // While the shooter's pose curve is driving the ball's animation-authored
         // position, follow that instead of the dribble bounce below (which would fight it).
@@ -715,6 +715,7 @@ public class BasketballController : MonoBehaviour
         GameSfx.Play("dunk_in", 1f);
         GameSfx.Play("crowd_cheer", 0.7f);
         GameSfx.Announce(GameSfx.CallDunk);
+        if (GameManager.Instance != null) GameManager.Instance.AddScore(scoringTeam, 2, playerIndex, true);
 
         float hoopY = hoopTransform != null ? hoopTransform.position.y : transform.position.y;
         Vector2 scoreZonePos = new Vector2(HoopXForTeam(scoringTeam), hoopY);
@@ -741,7 +742,7 @@ public class BasketballController : MonoBehaviour
         _collider.enabled = false;
         _passedScoreTop = false;
 
-        _dunkTarget = hoopTransform.position;
+        _dunkTarget = new Vector2(HoopXForTeam(shooterTeam), hoopTransform.position.y);
         transform.position = new Vector3(_dunkTarget.x, _dunkTarget.y + 1.5f, 0f);
         _dunkTimer = dunkHangTime;
         OnPossessionChanged?.Invoke(null);
@@ -803,7 +804,7 @@ public class BasketballController : MonoBehaviour
 
         if (tag == "Floor") return;
 
-        if (hasScoredThisShot) return;
+        if (hasScoredThisShot || (inReboundGrace && CurrentState == BallState.Loose)) return; // off the rim: already a miss
         if (CurrentState == BallState.Held) return;
 
         string triggerTag = "";
@@ -852,7 +853,8 @@ public class BasketballController : MonoBehaviour
         if (hasScoredThisShot) return;
 
         int difficulty = _shooterIsHuman ? -1 : GameSession.Difficulty;
-        if (!ShotAccuracy.ShouldScore(_shotChargePercent, _shotDistanceToHoop, _shooterHeatMode, difficulty))
+        if (CurrentState != BallState.Dunking // a dunk isn't rolled with the last shot's charge and distance
+            && !ShotAccuracy.ShouldScore(_shotChargePercent, _shotDistanceToHoop, _shooterHeatMode, difficulty))
         {
             hasScoredThisShot = true;
             HandleRimOut();
@@ -1020,6 +1022,7 @@ public class BasketballController : MonoBehaviour
         // so the net draws over it during the drop.
         SpriteRenderer ballSR = GetComponent<SpriteRenderer>();
         int ballOrder = ballSR != null ? ballSR.sortingOrder : 0;
+        int ballLayer = ballSR != null ? ballSR.sortingLayerID : 0;
         if (ballSR != null && netSR != null)
         {
             ballSR.sortingLayerID = netSR.sortingLayerID;
@@ -1038,7 +1041,7 @@ public class BasketballController : MonoBehaviour
             transform.position = Vector3.Lerp(startPos, endPos, t);
             yield return null;
         }
-        if (ballSR != null) ballSR.sortingOrder = ballOrder;
+        if (ballSR != null) { ballSR.sortingOrder = ballOrder; ballSR.sortingLayerID = ballLayer; }
 
         // Under-basket rest, then the inbound.
         yield return ScoreSequence(scoringTeam);

@@ -73,7 +73,7 @@ public class DropShadow : MonoBehaviour
 
     void OnDestroy()
     {
-        if (_player != null && ByPlayer.TryGetValue(_player, out var s) && s == this)
+        if ((object)_player != null && ByPlayer.TryGetValue(_player, out var s) && s == this) // a destroyed player too
             ByPlayer.Remove(_player);
     }
 

@@ -139,7 +139,7 @@ public class GameManager : MonoBehaviour
 
     public void AddScore(int team, int points, int playerIndex, bool dunk = false)
     {
-        if (CurrentQuarter > TotalQuarters) return; // game is over
+        if (CurrentQuarter >= TotalQuarters && !IsGameActive) return; // game is over
 
         if (team == 1)
             Team1Score += points;

@@ -742,11 +742,7 @@ public class PlayerController : MonoBehaviour
 
         ball.ForceDunkScore(TeamIndex, PlayerIndex, IsHeatMode);
         GameManager gm = GameManager.Instance;
-        if (gm != null)
-        {
-            gm.AddScore(TeamIndex, 2, PlayerIndex, true);
-            gm.RegisterDunk();
-        }
+        if (gm != null) gm.RegisterDunk();   // the ball awards the points
         if (BandBoostManager.Instance != null) BandBoostManager.Instance.OnDunk(TeamIndex);
         if (ScreenShake.Instance != null) ScreenShake.Instance.ShakeDunk();
         GameFeelManager feel = FindAnyObjectByType<GameFeelManager>();

@@ -151,6 +151,14 @@ public class SpineAnimationController : MonoBehaviour
 
     private bool _isJumpArcActive;
 
+    // Deactivation stops the arc's coroutine: drop its flag and its lift with it.
+    private void OnDisable()
+    {
+        StopAllCoroutines();
+        if (_isJumpArcActive && skeletonAnim != null) skeletonAnim.transform.localPosition = baseLocalPosition;
+        _isJumpArcActive = false;
+    }
+
     /// <summary>
     /// Lifts the skeleton along a short sine arc to show a jump,
     /// then returns it to its starting local position.

@@ -29,6 +29,7 @@ public class GameHUD : MonoBehaviour
     private int _prevTeam2Score;
     private ScoreBanner _banner;
     private TopPlayerBar _topPlayers;
+    private Coroutine _hideAnnouncer;
 
     private void Awake()
     {
@@ -218,7 +219,8 @@ public class GameHUD : MonoBehaviour
         if (announcerBanner == null) return;
         announcerBanner.SetActive(true);
         if (announcerText != null) announcerText.text = message;
-        StartCoroutine(HideAnnouncerAfterDelay(2.5f));
+        if (_hideAnnouncer != null) StopCoroutine(_hideAnnouncer); // the newest callout gets its full time
+        _hideAnnouncer = StartCoroutine(HideAnnouncerAfterDelay(2.5f));
     }
 
     private IEnumerator HideAnnouncerAfterDelay(float delay)

@@ -26,9 +26,11 @@ public class DebugBallCursor : MonoBehaviour
         float cursorSize = 12f;
         Texture2D whiteTex = Texture2D.whiteTexture;
         
+        Color guiColor = GUI.color;
         GUI.color = Color.yellow;
         GUI.DrawTexture(new Rect(labelX - cursorSize, labelY - 1, cursorSize * 2, 2), whiteTex);
         GUI.DrawTexture(new Rect(labelX - 1, labelY - cursorSize, 2, cursorSize * 2), whiteTex);
+        GUI.color = guiColor;
         
         // Text coords
         BasketballController ball = GetComponent<BasketballController>();

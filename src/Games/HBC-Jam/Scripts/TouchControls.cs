@@ -96,7 +96,12 @@ public class TouchControls : MonoBehaviour
         Build();
         _active = true;
     }
-    void OnDestroy() => _active = false;
+    void OnDestroy()
+    {
+        _active = false;
+        _move = Vector2.zero;                              // the next court starts with nothing held
+        System.Array.Clear(_held, 0, _held.Length);
+    }
 
     // Raw Input touches, gathered once per frame.
     readonly List<Finger> _fingers = new();

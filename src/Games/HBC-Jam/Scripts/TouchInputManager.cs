@@ -119,6 +119,7 @@ public class TouchInputManager : MonoBehaviour
     // Shot charge state
     private bool  _isShotCharging  = false;
     private float _shotChargeStart  = 0f;
+    private int   _shotTouchId      = -1;  // the finger on the shoot button
 
     // Desktop shot key state
     private bool _desktopShotHeld = false;
@@ -207,6 +208,7 @@ public class TouchInputManager : MonoBehaviour
         {
             _isShotCharging  = true;
             _shotChargeStart  = Time.time;
+            _shotTouchId      = id;
             OnShotStart?.Invoke();
             MarkHandled(id);
             return;
@@ -264,8 +266,8 @@ public class TouchInputManager : MonoBehaviour
     {
         Vector2 endPos = touch.position;
 
-        // Shot release
-        if (_isShotCharging)
+        // Shot release (only the finger that started it)
+        if (_isShotCharging && id == _shotTouchId)
         {
             _isShotCharging = false;
             float chargeTime = Time.time - _shotChargeStart;

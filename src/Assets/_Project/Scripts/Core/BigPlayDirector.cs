@@ -67,6 +67,7 @@ public class BigPlayDirector : MonoBehaviour
     private Coroutine _activeSequence;
     private float _savedTimeScale = 1f;
     private bool _gameEnded;
+    private bool _buzzerPending; // a shot clock buzzer has not switched possession yet
     private float _savedOrthoSize;
 
     // ========== INIT ==========
@@ -149,6 +150,7 @@ public class BigPlayDirector : MonoBehaviour
             StopCoroutine(_activeSequence);
             _activeSequence = null;
         }
+        _buzzerPending = false;
 
         // Stop all coroutines to be thorough
         StopAllCoroutines();
@@ -195,7 +197,7 @@ public class BigPlayDirector : MonoBehaviour
     // ============================================================
     public void PlayDunkSequence(PlayerController dunker, Color teamColor)
     {
-        if (_gameEnded) return;
+        if (_gameEnded || _buzzerPending) return; // the buzzer still has to switch possession
 
         // Only one sequence at a time — don't stack
         if (_activeSequence != null)
@@ -438,11 +440,16 @@ public class BigPlayDirector : MonoBehaviour
     {
         if (_gameEnded) return;
 
-        // Interrupt any active sequence
+        // Interrupt any active sequence; a cut-off dunk leaves no slow motion, zoom or BOOM! behind
         if (_activeSequence != null)
         {
             StopCoroutine(_activeSequence);
+            Time.timeScale = 1f;
+            Time.fixedDeltaTime = 0.02f;
+            if (mainCamera != null) mainCamera.orthographicSize = _savedOrthoSize;
+            HideElement(boomTextRect);
         }
+        _buzzerPending = true;
         _activeSequence = StartCoroutine(ShotClockBuzzerCoroutine());
     }
 
@@ -487,6 +494,7 @@ public class BigPlayDirector : MonoBehaviour
         }
 
         // 3. Switch possession and reset shot clock
+        _buzzerPending = false;
         if (GameManager.Instance != null)
         {
             GameManager.Instance.SwitchPossession();

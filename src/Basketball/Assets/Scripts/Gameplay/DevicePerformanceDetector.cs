@@ -8,6 +8,9 @@ public class DevicePerformanceDetector : MonoBehaviour
 
     public static int CurrentQuality => QualitySettings.GetQualityLevel();
 
+    // The screen size before low quality cut it (0 = not cut)
+    private static int _fullWidth, _fullHeight;
+
     private void Awake()
     {
         if (PlayerPrefs.GetInt(DetectedPrefKey, 0) == 0)
@@ -57,13 +60,19 @@ public class DevicePerformanceDetector : MonoBehaviour
     {
         QualitySettings.SetQualityLevel(level, applyExpensiveChanges: true);
 
-        // On low quality reduce render scale via resolution
+        // On low quality reduce render scale via resolution, from the full size each time
         if (level == 0)
         {
+            if (_fullWidth == 0) { _fullWidth = Screen.width; _fullHeight = Screen.height; }
             Screen.SetResolution(
-                Mathf.RoundToInt(Screen.width * 0.75f),
-                Mathf.RoundToInt(Screen.height * 0.75f),
+                Mathf.RoundToInt(_fullWidth * 0.75f),
+                Mathf.RoundToInt(_fullHeight * 0.75f),
                 Screen.fullScreenMode);
+        }
+        else if (_fullWidth != 0)
+        {
+            Screen.SetResolution(_fullWidth, _fullHeight, Screen.fullScreenMode);
+            _fullWidth = 0;
         }
     }
 

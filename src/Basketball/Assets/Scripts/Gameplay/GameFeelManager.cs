@@ -5,7 +5,7 @@ public class GameFeelManager : MonoBehaviour
 {
     [Header("Ball Squash & Stretch")]
     [SerializeField] private Transform ballSprite;
-    [SerializeField] private AnimationCurve squashCurve = AnimationCurve.EaseInOut(0f, 1f, 0.15f, 1f);
+    [SerializeField] private AnimationCurve squashCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
     [SerializeField] private float squashScaleY = 0.7f;
     [SerializeField] private float squashScaleX = 1.3f;
     [SerializeField] private float squashDuration = 0.15f;
