@@ -398,6 +398,16 @@ namespace HbcuJam.Tests
             G.Run("wait 3");
             Assert.Equal(3.6f, Camera.main.orthographicSize, 2);
 
+            GiveBall(me, 9f, -2.77f);                                  // a dunk stuffed in the air: no big play, camera back
+            them.DunkContestSkill = 0f;
+            them.transform.position = new Vector3(9.3f, -2.77f, 0f);
+            G.Run("press Alpha3");
+            them.DunkContestSkill = 1f;
+            them.Jump();
+            Assert.True(G.Until(() => G.Log.ToString().Contains("stuffs"), 4f));
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Equal(Vector3.zero, cam.localPosition);
+
             var bpd = BigPlayDirector.Instance;                        // the shot clock buzzer cuts a dunk's slow motion short
             bpd.PlayDunkSequence(me, Color.white);
             G.Run("wait 0.1");
@@ -405,6 +415,7 @@ namespace HbcuJam.Tests
             bpd.PlayShotClockBuzzer();
             Assert.Equal(1f, Time.timeScale);
             Assert.Equal(3.6f, Camera.main.orthographicSize, 2);
+            Assert.Equal(Vector3.zero, cam.localPosition);
             int poss = gm.Possession;
             bpd.PlayDunkSequence(me, Color.white);                     // a dunk mid-buzzer leaves it its switch
             G.Run("wait 0.5");
@@ -456,7 +467,8 @@ namespace HbcuJam.Tests
             G.Run("wait 2");
             Assert.False(pair[0].isPlaying || pair[1].isPlaying);
 
-            var gm = G.Court(dir: dir);
+            UnityEngine.SceneManagement.SceneManager.LoadScene("GameCourt");
+            var gm = G.TipOff();
             var music = GameObject.Find("GameMusic").GetComponent<AudioSource>();
             Assert.True(music.isPlaying);
             Assert.Equal(0.45f * 0.5f, music.volume, 3);
@@ -468,6 +480,11 @@ namespace HbcuJam.Tests
                 Assert.Contains(s, log);
             G.Run("wait 2");
             Assert.False(music.isPlaying);                             // quarter music stops at the buzzer
+            gm.AddScore(1, 2, 0);                                      // on fire when the game ends: its beat stops with it
+            Assert.True(pair[4].isPlaying);
+            gm.EndGame();
+            G.Run("wait 1");
+            Assert.False(pair[4].isPlaying);
             G.NoExceptions();
         }
 

@@ -255,6 +255,7 @@ public class GameManager : MonoBehaviour
         CancelInbound();
         IsGameActive = false;
         IsQuarterActive = false;
+        if (AudioManager.Instance != null) AudioManager.Instance.StopHeatModeMusic(); // no one stays on fire after the game
 
         // Find top scorer across all players
         string topName = "—";

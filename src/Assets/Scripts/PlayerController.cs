@@ -735,6 +735,7 @@ public class PlayerController : MonoBehaviour
             // Swatted at the rim: the ball pops back out toward center court.
             ball.Release(new Vector2(-AttackSide * Random.Range(2f, 4f), Random.Range(1f, 3f)));
             GameSfx.Announce(GameSfx.CallBlock, true);
+            if (BigPlayDirector.Instance != null) BigPlayDirector.Instance.InterruptAll();   // stuffed in the air: no big play
             Debug.Log($"[Player] {_stuffedBy.name} stuffs {name}'s dunk");
             _stuffedBy = null;
             return;

@@ -69,6 +69,7 @@ public class BigPlayDirector : MonoBehaviour
     private bool _gameEnded;
     private bool _buzzerPending; // a shot clock buzzer has not switched possession yet
     private float _savedOrthoSize;
+    private Vector3 _savedCamLocalPos; // where a dunk's zoom pans the camera from
 
     // ========== INIT ==========
     private void Awake()
@@ -92,6 +93,7 @@ public class BigPlayDirector : MonoBehaviour
         if (mainCamera != null)
         {
             _savedOrthoSize = mainCamera.orthographicSize;
+            _savedCamLocalPos = mainCamera.transform.localPosition;
         }
 
         // Hide all elements initially
@@ -163,6 +165,7 @@ public class BigPlayDirector : MonoBehaviour
         if (mainCamera != null)
         {
             mainCamera.orthographicSize = _savedOrthoSize;
+            mainCamera.transform.localPosition = _savedCamLocalPos;
         }
 
         // Hide all text/flashes
@@ -446,7 +449,7 @@ public class BigPlayDirector : MonoBehaviour
             StopCoroutine(_activeSequence);
             Time.timeScale = 1f;
             Time.fixedDeltaTime = 0.02f;
-            if (mainCamera != null) mainCamera.orthographicSize = _savedOrthoSize;
+            if (mainCamera != null) { mainCamera.orthographicSize = _savedOrthoSize; mainCamera.transform.localPosition = _savedCamLocalPos; }
             HideElement(boomTextRect);
         }
         _buzzerPending = true;
