@@ -28,7 +28,7 @@ public class BallBoundaryCheck : MonoBehaviour
 
         float halfWidth = PlayerController.HalfWidthAt(Mathf.Clamp(pos.y, -4.37f, -1.3f));
         bool outOfBounds = Mathf.Abs(pos.x) > halfWidth + FlightPaddingX
-                        || pos.y < -7.37f
+                        || pos.y < -4.37f - FlightPaddingYBottom
                         || pos.y > BoundMaxY + FlightPaddingYTop;
 
         if (outOfBounds)

@@ -57,7 +57,7 @@ public class BasketballController : MonoBehaviour
 
     private const float BallMass = 1f;
     [Header("Post-Score Ball")]
-    private const float UnderBasketFloorY = -2.77f; // rest height hugging the floor under the hoop
+    private const float UnderBasketFloorY = BasketFloorY; // rest height hugging the floor under the hoop
     [Tooltip("How far in from the hoop x (toward center court) the ball comes to rest.")]
     [SerializeField] private float underBasketInset = 0.4f;
 
@@ -378,10 +378,10 @@ public class BasketballController : MonoBehaviour
         float minY = -0.1f;
         float maxY = 0.3f; // Fallback height
         
-        SpriteRenderer ballSr = Owner.GetComponent<SpriteRenderer>();
-        if (ballSr != null && ballSr.sprite != null)
+        SpriteRenderer ownerSr = Owner.GetComponent<SpriteRenderer>();
+        if (ownerSr != null && ownerSr.sprite != null)
         {
-            float spriteHeight = ballSr.bounds.size.y;
+            float spriteHeight = ownerSr.bounds.size.y;
             minY = -(spriteHeight * 0.5f); // Floor is ~50% height under the player's pivot
             maxY = spriteHeight * 0.3f;    // Peak is 30% above the player's pivot
         }
@@ -438,7 +438,7 @@ public class BasketballController : MonoBehaviour
         _shooterThreePointStat = threePointStat;
         _shooterHeatMode = isHeatMode;
         _shooterHeatingUp = false;
-        _shotOrigin = (Object)Owner != null ? (Vector2)Owner.transform.position : (Vector2)transform.position;
+        _shotOrigin = Owner != null ? (Vector2)Owner.transform.position : (Vector2)transform.position;
 
         hasScoredThisShot = false;
         transform.SetParent(null);
@@ -488,7 +488,7 @@ public class BasketballController : MonoBehaviour
             transform.position = Owner.ShotBallPosition();
         }
 
-        _shotOrigin = (Object)Owner != null ? (Vector2)Owner.transform.position : (Vector2)transform.position;
+        _shotOrigin = Owner != null ? (Vector2)Owner.transform.position : (Vector2)transform.position;
         _shotChargePercent = chargePercent;
         _shotDistanceToHoop = Vector2.Distance(transform.position, targetPosition);
         _shooterIsHuman = isHumanShot;
@@ -610,8 +610,7 @@ public class BasketballController : MonoBehaviour
         // Vertical velocity = Gravity * TimeUp (impulse)
         float vy = g * timeUp;
 
-        Vector2 force = new Vector2(vx, vy) * BallMass;
-        return force;
+        return new Vector2(vx, vy) * BallMass;
     }
 
     /// <summary>Passes the ball arcward from one player to another over time.</summary>
@@ -807,10 +806,7 @@ public class BasketballController : MonoBehaviour
         if (hasScoredThisShot || (inReboundGrace && CurrentState == BallState.Loose)) return; // off the rim: already a miss
         if (CurrentState == BallState.Held) return;
 
-        string triggerTag = "";
-        try { triggerTag = other.tag; } catch { }
-
-        if (triggerTag == "ScoreZone_Left" || triggerTag == "ScoreZone_Right")
+        if (tag == "ScoreZone_Left" || tag == "ScoreZone_Right")
         {
             // Ball still rising above the rim — ignore. Scoring comes once the ball is coming back down.
             if (_rb.linearVelocity.y > 0.5f)
@@ -827,7 +823,7 @@ public class BasketballController : MonoBehaviour
                 _rb.simulated = false;
                 SetCollidersForState(false);
 
-                int teamIndex = triggerTag == "ScoreZone_Right" ? 1 : 2;
+                int teamIndex = tag == "ScoreZone_Right" ? 1 : 2;
                 int points = IsThreePointShot(_shotOrigin, HoopXForTeam(teamIndex)) ? 3 : 2;
 
                 if (GameManager.Instance != null) GameManager.Instance.AddScore(teamIndex, points, _shooterPlayerIndex);
@@ -1256,8 +1252,8 @@ public class BasketballController : MonoBehaviour
                     CurrentState = BallState.Loose;
                     _looseTimestamp = Time.time;
 
-                    float opp = nearLeftRim ? 1f : -1f; // push away from the rim toward center court
-                    float hor = opp * Random.Range(3f, 5f);
+                    float pushDir = nearLeftRim ? 1f : -1f; // push away from the rim toward center court
+                    float hor = pushDir * Random.Range(3f, 5f);
                     float ver = Random.Range(2f, 4f);
                     _rb.linearVelocity = new Vector2(hor, ver);
                     _rb.gravityScale = 2f;

@@ -118,7 +118,6 @@ public class DribbleBall : MonoBehaviour
         // Subtle squash at bottom of bounce
         float squash = Mathf.Lerp(1.2f, 1f, bounce);
         // Squash relative to the ball's rest scale
-        float signX = ballBaseScale;
-        basketball.transform.localScale = new Vector3(signX * squash, signX * (2f - squash), 1f);
+        basketball.transform.localScale = new Vector3(ballBaseScale * squash, ballBaseScale * (2f - squash), 1f);
     }
 }

@@ -94,7 +94,7 @@ public class TeamAIController : MonoBehaviour
     static readonly Dictionary<int, PlayerController> LastHandler = new Dictionary<int, PlayerController>();
     bool _wasEngaged;
     const float JumperRange = 6.5f;
-    const float RimFloorY = -2.77f;
+    const float RimFloorY = BasketballController.BasketFloorY;
     const float DriveMaxTime = 3f;
     float _attackStart;
 
@@ -289,12 +289,12 @@ public class TeamAIController : MonoBehaviour
     void UpdateTurboChase()
     {
         if (pc == null) return;
-        PlayerController ball = _ball != null ? _ball.Holder : null;
+        PlayerController handler = _ball != null ? _ball.Holder : null;
 
         TeamAIController guard;
         OnBallDefender.TryGetValue(teamIndex, out guard);
-        bool shouldChase = ball != null && ball.TeamIndex != teamIndex && guard == this
-            && ball.IsTurboActive && ball.IsMoving;
+        bool shouldChase = handler != null && handler.TeamIndex != teamIndex && guard == this
+            && handler.IsTurboActive && handler.IsMoving;
 
         // The handler turbos; the on-ball defender takes his own look
         // before he lights up his engines, then runs him down at his top end.
@@ -433,7 +433,7 @@ public class TeamAIController : MonoBehaviour
         if (_ball != null && _ball.CurrentState == BasketballController.BallState.Passing)
         { pc?.AIMoveInDirection(Vector2.zero); return; }
 
-        Vector2 down = gm.InboundSpot;
+        Vector2 inboundSpot = gm.InboundSpot;
         Vector2 inward = gm.InboundInward;
 
         // Re-run the cut whenever the current one is contested (or on a timer).
@@ -444,7 +444,7 @@ public class TeamAIController : MonoBehaviour
             float bestScore = float.MinValue;
             for (int k = 0; k < 4; k++)
             {
-                Vector2 spot = ClampToCourt(down + inward * Random.Range(3f, 5f) + Vector2.up * Random.Range(-1.2f, 0.7f));
+                Vector2 spot = ClampToCourt(inboundSpot + inward * Random.Range(3f, 5f) + Vector2.up * Random.Range(-1.2f, 0.7f));
                 float score = NearestDefenderDist(spot);
                 if (score > bestScore) { bestScore = score; best = spot; }
             }
@@ -602,7 +602,7 @@ public class TeamAIController : MonoBehaviour
         // Teammate open and far enough away: pass to him.
         TeamAIController mate = GetTeammate();
         if (mate != null && NearestDefenderDist((Vector2)mate.transform.position) > 1.3f
-            && FloorDist((Vector2)transform.position, (Vector2)mate.transform.position) > 3f)
+            && FloorDist((Vector2)transform.position, (Vector2)mate.transform.position) > PassMinDist)
         {
             pc?.AIPassToTeammate();
             _possPasses++;
@@ -612,7 +612,7 @@ public class TeamAIController : MonoBehaviour
 
         // Draw a look, then be somewhere else.
         _handlerSpot = NextSpot(_handlerSpot);
-        _holdUntil = Time.time + Random.Range(0.8f, BlockReachX);
+        _holdUntil = Time.time + Random.Range(0.8f, 1.4f);
     }
 
     /// <summary>
@@ -664,7 +664,7 @@ public class TeamAIController : MonoBehaviour
         {
             if (_possTeam == _ball.Holder.TeamIndex) return; // same possession - new hands at most
             _possFromSteal = _possTeam != -1; // -1 = scripted entry, not a steal
-            _possDeadline = Time.time + (_possFromSteal ? AfterStealSeconds : Random.Range(5f, 7f));
+            _possDeadline = Time.time + (_possFromSteal ? AfterStealSeconds : Random.Range(PossMinSeconds, PossMaxSeconds));
             _possEngaged = 0;
             _possShotForced = false;
             _possTeam = _ball.Holder.TeamIndex;
@@ -732,8 +732,8 @@ public class TeamAIController : MonoBehaviour
     {
         TeamAIController mate = GetTeammate();
         if (mate == null) return 0f;
-        float coverage = FloorDist(spot, (Vector2)mate.transform.position);
-        return coverage < 4f ? (4f - coverage) * 2f : 0f;
+        float fromMate = FloorDist(spot, (Vector2)mate.transform.position);
+        return fromMate < SpacingDist ? (SpacingDist - fromMate) * 2f : 0f;
     }
 
     /// <summary>Closest non-teammate distance - the honest definition of "an open look".</summary>
@@ -871,14 +871,14 @@ public class TeamAIController : MonoBehaviour
                 nearestDef = Mathf.Min(nearestDef, Vector2.Distance(spot, (Vector2)p.transform.position));
         // One man on the ball is plenty; the second must go to the other lane.
         float fromBall = FloorDist(spot, ballPos);
-        float crowdBall = fromBall < 4f ? (4f - fromBall) * 2f : 0f;
+        float crowdBall = fromBall < SpacingDist ? (SpacingDist - fromBall) * 2f : 0f;
         // ...and going to the same spot as my mate with the ball just lets one
         // defender cover us both.
         TeamAIController mate = GetTeammate();
         if (mate != null && mate.hasBall && mate._handlerSpot >= 0)
         {
             float fromMate = FloorDist(spot, SpotPos(mate._handlerSpot, Mathf.Sign(enemyHoop.position.x)));
-            if (fromMate < 4f) crowdBall += (4f - fromMate) * 2f;
+            if (fromMate < SpacingDist) crowdBall += (SpacingDist - fromMate) * 2f;
         }
         return nearestDef - crowdBall;
     }
@@ -914,7 +914,7 @@ public class TeamAIController : MonoBehaviour
 
     bool IsPlayerOpen(Vector2 position)
     {
-        float minDefenseDist = InboundSagGap;
+        float minDefenseDist = 1.5f;
         PlayerController[] opponents = FindObjectsByType<PlayerController>(FindObjectsSortMode.None);
         foreach (PlayerController opponent in opponents)
         {
@@ -939,22 +939,22 @@ public class TeamAIController : MonoBehaviour
 
         Vector2 desired = (target - (Vector2)transform.position).normalized;
 
-        float distanceRatio = Mathf.Clamp01(moveSpeed / MaxMoveSpeed);
+        float speedRatio = Mathf.Clamp01(moveSpeed / MaxMoveSpeed);
         float deltaTime = Mathf.Clamp(Time.time - _lastMoveTime, Time.deltaTime, 1f);
         _lastMoveTime = Time.time;
         _currentDirection = Vector2.SmoothDamp(_currentDirection, desired, ref _smoothVelocity, _smoothTime, Mathf.Infinity, deltaTime);
 
         // Chasing a handler on turbo means running him, not matching him.
-        if (_turboChase) distanceRatio = Mathf.Max(distanceRatio, turboChaseSpeed);
+        if (_turboChase) speedRatio = Mathf.Max(speedRatio, turboChaseSpeed);
 
         if (_currentDirection.sqrMagnitude > 0.0001f)
         {
             Vector2 normalizedDir = _currentDirection.normalized;
-            pc?.AIMoveInDirection(normalizedDir * distanceRatio * pace);
+            pc?.AIMoveInDirection(normalizedDir * speedRatio * pace);
         }
         else
         {
-            pc?.AIMoveInDirection(desired * distanceRatio * pace);
+            pc?.AIMoveInDirection(desired * speedRatio * pace);
         }
     }
 
@@ -1031,19 +1031,19 @@ public class TeamAIController : MonoBehaviour
     /// </summary>
     public void ApplyDefenseSkill(int level)
     {
-        float drawback;
+        float stealBonus;
         switch (level)
         {
             case 0: // Practice
-                blockChance = 0.10f; dunkContestChance = 0.08f; drawback = -0.05f;
+                blockChance = 0.10f; dunkContestChance = 0.08f; stealBonus = -0.05f;
                 turboReactTime = 0.50f; turboChaseSpeed = 0.80f; onBallGap = 1.0f;
                 break;
             case 2: // Rival: in the passing lanes and all over the rim
-                blockChance = 0.85f; dunkContestChance = 0.60f; drawback = 0.25f;
+                blockChance = 0.85f; dunkContestChance = 0.60f; stealBonus = 0.25f;
                 turboReactTime = 0.00f; turboChaseSpeed = 1.00f; onBallGap = 0.8f;
                 break;
             default: // Guard
-                blockChance = 0.35f; dunkContestChance = 0.25f; drawback = 0.0f;
+                blockChance = 0.35f; dunkContestChance = 0.25f; stealBonus = 0.0f;
                 turboReactTime = 0.25f; turboChaseSpeed = 0.95f; onBallGap = 1.0f;
                 break;
         }
@@ -1051,7 +1051,7 @@ public class TeamAIController : MonoBehaviour
         if (pc == null) pc = GetComponent<PlayerController>();
         if (pc != null)
         {
-            pc.StealSkillBonus = drawback;
+            pc.StealSkillBonus = stealBonus;
             pc.DunkContestSkill = dunkContestChance;
         }
     }
