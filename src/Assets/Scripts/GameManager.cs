@@ -31,8 +31,8 @@ public class GameManager : MonoBehaviour
     public int TotalSteals { get; private set; }
 
     // --- Heat Mode ---
-    public bool[] HeatMode { get; private set; } = new bool[4]; // per player
-    private int[] _streak = new int[4]; // consecutive makes per player
+    public bool[] HeatMode { get; private set; } = new bool[PlayersPerGame]; // per player
+    private int[] _streak = new int[PlayersPerGame]; // consecutive makes per player
     private int _lastScoringPlayer = -1;
 
     // Per-player scoring for endgame results
@@ -82,8 +82,8 @@ public class GameManager : MonoBehaviour
     private void Update()
     {
         // The quarter clock stops during an inbound, while the clock is held, or while the ball is dead.
-        bool ballHeld = _isInbounding || HoldClock || (_ball != null && _ball.CurrentState == BasketballController.BallState.Dead);
-        if (IsQuarterActive && !ballHeld)
+        bool clockStopped = _isInbounding || HoldClock || (_ball != null && _ball.CurrentState == BasketballController.BallState.Dead);
+        if (IsQuarterActive && !clockStopped)
         {
             QuarterTimeRemaining -= Time.deltaTime;
             if (QuarterTimeRemaining <= 0f)
@@ -312,7 +312,7 @@ public class GameManager : MonoBehaviour
         _playerScores.Clear();
         TotalDunks = 0;
         TotalSteals = 0;
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < PlayersPerGame; i++)
         {
             if (HeatMode[i]) { HeatMode[i] = false; SetPlayerHeat(i, false); OnHeatModeEnded?.Invoke(i); }
             _streak[i] = 0;
@@ -365,7 +365,7 @@ public class GameManager : MonoBehaviour
     private static float InboundMaxWait() // hold-open window by difficulty: Easy 1.5 / Normal 1.0 / Hard 0.6
     {
         int d = GameSettings.Instance?.difficulty ?? 1;
-        return d == 0 ? InboundOpenDist : (d == 2 ? 0.6f : 1f);
+        return d == 0 ? 1.5f : (d == 2 ? 0.6f : 1f);
     }
 
     /// <summary>Called after a make. Triggers an AI teammate step-inbound if not already one in progress.
@@ -571,7 +571,7 @@ public class GameManager : MonoBehaviour
         // Hold inbound state while the pass is in the air, up to a 1.2s safety timeout.
         float throwWaitStart = Time.time;
         while (_ball.CurrentState == BasketballController.BallState.Passing
-               && (Time.time - throwWaitStart) < 1.2f)
+               && (Time.time - throwWaitStart) < InboundCatchTimeout)
             yield return null;
 
         EndInbound();

@@ -32,7 +32,7 @@ public static class GameSession
             // keyed off a new pref. After that the value is theirs to change.
             if (UnityEngine.PlayerPrefs.GetInt("QuarterLength3Min", 0) == 0)
             {
-                UnityEngine.PlayerPrefs.SetFloat("QuarterLength", 180f);
+                UnityEngine.PlayerPrefs.SetFloat("QuarterLength", DefaultQuarterLength);
                 UnityEngine.PlayerPrefs.SetInt("QuarterLength3Min", 1);
                 UnityEngine.PlayerPrefs.Save();
             }

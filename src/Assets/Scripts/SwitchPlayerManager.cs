@@ -53,30 +53,30 @@ public class SwitchPlayerManager : MonoBehaviour
 
     private void SwitchTeam(PlayerController[] players, ref int activeIndex, bool useWASD)
     {
-        var def = players[activeIndex];
-        var bot = players[1 - activeIndex];
+        var outgoing = players[activeIndex];
+        var incoming = players[1 - activeIndex];
 
-        Debug.Log($"SwitchTeam: {def?.name} → {bot?.name} (useWASD={useWASD})");
+        Debug.Log($"SwitchTeam: {outgoing?.name} → {incoming?.name} (useWASD={useWASD})");
 
         // Pass the ball to the other player before switching
-        if (def.HasBall)
-            def.PassTo(bot);
+        if (outgoing.HasBall)
+            outgoing.PassTo(incoming);
 
-        def.SetActivePlayer(false);
-        bot.SetActivePlayer(true);
+        outgoing.SetActivePlayer(false);
+        incoming.SetActivePlayer(true);
 
         // Swap active index
         activeIndex = 1 - activeIndex;
 
         // Remove keyboard script from the previously active player
-        var defKb = def.GetComponent<PlayerKeyboardInput>();
-        if (defKb != null) Destroy(defKb);
+        var outgoingKb = outgoing.GetComponent<PlayerKeyboardInput>();
+        if (outgoingKb != null) Destroy(outgoingKb);
 
         // Add it to the new active player if not already present
-        var botKb = bot.GetComponent<PlayerKeyboardInput>();
-        if (botKb == null)
+        var incomingKb = incoming.GetComponent<PlayerKeyboardInput>();
+        if (incomingKb == null)
         {
-            var newKb = bot.gameObject.AddComponent<PlayerKeyboardInput>();
+            var newKb = incoming.gameObject.AddComponent<PlayerKeyboardInput>();
             newKb.useWASD = useWASD;
         }
 
@@ -113,10 +113,10 @@ public class SwitchPlayerManager : MonoBehaviour
     private void OnPlayerSwitch(PlayerController[] players, int activeIndex)
     {
         // The player that just became active shouldn't run its AI anymore.
-        var activeBot = players[activeIndex];
-        var activeTeamAI = activeBot.GetComponent<TeamAIController>();
+        var activePlayer = players[activeIndex];
+        var activeTeamAI = activePlayer.GetComponent<TeamAIController>();
         if (activeTeamAI != null) activeTeamAI.enabled = false;
-        activeBot.isAIControlled = false;
+        activePlayer.isAIControlled = false;
 
         var inactive = players[1 - activeIndex];
 

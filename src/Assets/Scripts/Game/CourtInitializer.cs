@@ -123,9 +123,8 @@ public class CourtInitializer : MonoBehaviour
                 }
                 if (team2 == null)
                 {
-                    var home = Find(allTeams, "Rattlers")
+                    team2 = Find(allTeams, "Rattlers")
                             ?? allTeams[team1 == allTeams[1] ? 0 : 1];
-                    team2 = home;
                     GameSession.Team2Data = team2;
                 }
             }
@@ -153,18 +152,18 @@ public class CourtInitializer : MonoBehaviour
         Debug.Log("[Spine] team1.schoolNickname = '" + team1?.schoolNickname + "', team2.schoolNickname = '" + team2?.schoolNickname + "'");
 
         // Sprite-sheet character bodies when per-player AnimSets exist
-        bool sheetHomeJam = AttachSpriteSheetToTeam(
+        bool homeHasSheet = AttachSpriteSheetToTeam(
             team1, TeamKit.Home(team1), _spawnedPlayers[0], _spawnedPlayers[1]);
-        bool sheetAwayJam = AttachSpriteSheetToTeam(
+        bool awayHasSheet = AttachSpriteSheetToTeam(
             team2, TeamKit.Away(team2, team1), _spawnedPlayers[2], _spawnedPlayers[3]);
 
         // Attach Spine procedural animations — tier 2, only where no sheet art exists
-        if (!sheetHomeJam && team1 != null && team1.schoolNickname == "Bison")
+        if (!homeHasSheet && team1 != null && team1.schoolNickname == "Bison")
         {
             AttachSpineToPlayer(_spawnedPlayers[0].gameObject, 1);
             AttachSpineToPlayer(_spawnedPlayers[1].gameObject, 1);
         }
-        if (!sheetAwayJam && team2 != null && team2.schoolNickname == "Bison")
+        if (!awayHasSheet && team2 != null && team2.schoolNickname == "Bison")
         {
             AttachSpineToPlayer(_spawnedPlayers[2].gameObject, 2);
             AttachSpineToPlayer(_spawnedPlayers[3].gameObject, 2);
@@ -188,11 +187,11 @@ public class CourtInitializer : MonoBehaviour
             var kb1 = _spawnedPlayers[0].gameObject.AddComponent<PlayerKeyboardInput>();
             kb1.useWASD = true;
         }
-        var humanT1 = bothHumanTeam1 ? _spawnedPlayers[1] : _spawnedPlayers[2];
-        if (humanT1 != null)
+        var secondHuman = bothHumanTeam1 ? _spawnedPlayers[1] : _spawnedPlayers[2];
+        if (secondHuman != null)
         {
-            var kb1b = humanT1.gameObject.AddComponent<PlayerKeyboardInput>();
-            kb1b.useWASD = false;
+            var kb2 = secondHuman.gameObject.AddComponent<PlayerKeyboardInput>();
+            kb2.useWASD = false;
         }
 
         // SwitchPlayerManager
@@ -253,10 +252,10 @@ public class CourtInitializer : MonoBehaviour
         var cameraCtrl = FindAnyObjectByType<CameraController>();
         if (ball != null && cameraCtrl != null)
         {
-            var camTransform = typeof(CameraController).GetField("ballTransform",
+            var ballField = typeof(CameraController).GetField("ballTransform",
                 System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-            if (camTransform != null)
-                camTransform.SetValue(cameraCtrl, ball.transform);
+            if (ballField != null)
+                ballField.SetValue(cameraCtrl, ball.transform);
         }
 
         yield return new WaitForSeconds(1f);

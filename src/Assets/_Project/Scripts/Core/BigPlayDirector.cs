@@ -196,7 +196,7 @@ public class BigPlayDirector : MonoBehaviour
     private bool ShouldAbort => _gameEnded;
 
     // ============================================================
-    //  CINEMATIC 1: THUNDEROUS DUNK
+    //  THUNDEROUS DUNK
     // ============================================================
     public void PlayDunkSequence(PlayerController dunker, Color teamColor)
     {
@@ -264,7 +264,7 @@ public class BigPlayDirector : MonoBehaviour
     }
 
     // ============================================================
-    //  CINEMATIC 2: THREE-POINTER
+    //  THREE-POINTER
     // ============================================================
 
     /// <summary>
@@ -545,12 +545,12 @@ public class BigPlayDirector : MonoBehaviour
     }
 
     /// <summary>Slams text in from a large scale and fades it out over duration.</summary>
-    private IEnumerator SlamText(RectTransform rect, Text tmp, string text, Color color, float startScale, float fadeDuration)
+    private IEnumerator SlamText(RectTransform rect, Text label, string text, Color color, float startScale, float fadeDuration)
     {
-        if (rect == null || tmp == null) yield break;
+        if (rect == null || label == null) yield break;
 
-        tmp.text = text;
-        tmp.color = color;
+        label.text = text;
+        label.color = color;
         rect.gameObject.SetActive(true);
         rect.localScale = Vector3.one * startScale;
 
@@ -579,7 +579,7 @@ public class BigPlayDirector : MonoBehaviour
 
         // Fade out
         elapsed = 0f;
-        Color startColor = tmp.color;
+        Color startColor = label.color;
         while (elapsed < fadeDuration)
         {
             if (ShouldAbort) { HideElement(rect); yield break; }
@@ -588,7 +588,7 @@ public class BigPlayDirector : MonoBehaviour
 
             Color c = startColor;
             c.a = Mathf.Lerp(1f, 0f, t);
-            tmp.color = c;
+            label.color = c;
 
             // Slight grow while fading
             float s = Mathf.Lerp(1f, 1.15f, t);
@@ -601,12 +601,12 @@ public class BigPlayDirector : MonoBehaviour
     }
 
     /// <summary>Shows text at a world position, drifting upward with fade.</summary>
-    private IEnumerator FloatingWorldText(RectTransform rect, Text tmp, string text, Color color, Vector2 worldPos, float riseSpeed, float duration)
+    private IEnumerator FloatingWorldText(RectTransform rect, Text label, string text, Color color, Vector2 worldPos, float riseSpeed, float duration)
     {
-        if (rect == null || tmp == null || mainCamera == null) yield break;
+        if (rect == null || label == null || mainCamera == null) yield break;
 
-        tmp.text = text;
-        tmp.color = color;
+        label.text = text;
+        label.color = color;
         rect.gameObject.SetActive(true);
         rect.localScale = Vector3.one;
 
@@ -631,7 +631,7 @@ public class BigPlayDirector : MonoBehaviour
 
             Color c = color;
             c.a = 1f - t;
-            tmp.color = c;
+            label.color = c;
 
             yield return null;
         }
