@@ -389,12 +389,12 @@ public class TeamSelectManager : MonoBehaviour
         // Keep a tall crop (width 0.8 of the height) anchored around the figure's
         // vertical center rather than its feet, clamped to the frame.
         float figureOffset = set.characterHeightPx * 0.45f;
-        float gH = Mathf.Min(set.characterHeightPx + 12f + figureOffset, r.height);
-        float gW = Mathf.Min(gH * 0.8f, r.width);
+        float cropH = Mathf.Min(set.characterHeightPx + 12f + figureOffset, r.height);
+        float cropW = Mathf.Min(cropH * 0.8f, r.width);
 
-        float gX = Mathf.Clamp(r.x + frame.pivot.x - gW * 0.5f, r.x, r.xMax - gW);
-        float gY = Mathf.Clamp(r.y + frame.pivot.y - figureOffset, r.y, r.yMax - gH);
-        _previewSprite = Sprite.Create(frame.texture, new Rect(gX, gY, gW, gH),
+        float cropX = Mathf.Clamp(r.x + frame.pivot.x - cropW * 0.5f, r.x, r.xMax - cropW);
+        float cropY = Mathf.Clamp(r.y + frame.pivot.y - figureOffset, r.y, r.yMax - cropH);
+        _previewSprite = Sprite.Create(frame.texture, new Rect(cropX, cropY, cropW, cropH),
             new Vector2(0.5f, 0f), frame.pixelsPerUnit);
         return _previewSprite;
     }

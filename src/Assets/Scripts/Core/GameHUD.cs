@@ -202,7 +202,7 @@ public class GameHUD : MonoBehaviour
     {
         if (quarterText == null) return;
         string[] labels = { "1ST QTR", "2ND QTR", "3RD QTR", "4TH QTR" };
-        quarterText.text = quarter <= 4 ? labels[quarter - 1] : "OT";
+        quarterText.text = quarter <= GameManager.TotalQuarters ? labels[quarter - 1] : "OT";
     }
 
     public void UpdateShotClock(float time)
@@ -242,9 +242,9 @@ public class GameHUD : MonoBehaviour
         string barName = $"StaminaGroup_T{team}_P{playerIndex + 1}";
         var barGroup = GameObject.Find(barName);
         if (barGroup == null) return;
-        var stamina = barGroup.transform.Find("BarBg");
-        if (stamina == null) return;
-        var fill = stamina.Find("BarFill");
+        var barBg = barGroup.transform.Find("BarBg");
+        if (barBg == null) return;
+        var fill = barBg.Find("BarFill");
         if (fill == null) return;
 
         // Keep the compact 120x10 bar; just scale the fill's width
@@ -285,14 +285,14 @@ public class GameHUD : MonoBehaviour
         var go = new GameObject("FloatingText");
         go.transform.SetParent(transform, false);
 
-        var tmp = go.AddComponent<Text>();
-        tmp.text = text;
-        tmp.fontSize = 104;
-        tmp.font = Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");
-        tmp.fontStyle = FontStyle.Bold;
-        tmp.color = color;
-        tmp.alignment = TextAnchor.MiddleCenter;
-        tmp.raycastTarget = false;
+        var floatingText = go.AddComponent<Text>();
+        floatingText.text = text;
+        floatingText.fontSize = 104;
+        floatingText.font = Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");
+        floatingText.fontStyle = FontStyle.Bold;
+        floatingText.color = color;
+        floatingText.alignment = TextAnchor.MiddleCenter;
+        floatingText.raycastTarget = false;
 
         var rt = go.GetComponent<RectTransform>();
         rt.sizeDelta = new Vector2(200, 80);
@@ -305,16 +305,16 @@ public class GameHUD : MonoBehaviour
             rt.localPosition = localPoint;
         }
 
-        StartCoroutine(AnimateFloatingText(rt, tmp));
+        StartCoroutine(AnimateFloatingText(rt, floatingText));
     }
 
-    private IEnumerator AnimateFloatingText(RectTransform rt, Text tmp)
+    private IEnumerator AnimateFloatingText(RectTransform rt, Text floatingText)
     {
         float duration = 1.2f;
         float elapsed = 0;
         Vector3 startPos = rt.localPosition;
         Vector3 endPos = startPos + new Vector3(0, 120, 0);
-        Color startColor = tmp.color;
+        Color startColor = floatingText.color;
 
         while (elapsed < duration)
         {
@@ -322,7 +322,7 @@ public class GameHUD : MonoBehaviour
             float t = elapsed / duration;
 
             rt.localPosition = Vector3.Lerp(startPos, endPos, t);
-            tmp.color = new Color(startColor.r, startColor.g, startColor.b, Mathf.Lerp(1f, 0f, t));
+            floatingText.color = new Color(startColor.r, startColor.g, startColor.b, Mathf.Lerp(1f, 0f, t));
 
             // Scale: pop in, then settle
             float scale = t < 0.15f ? Mathf.Lerp(1f, 1.4f, t / 0.15f) : Mathf.Lerp(1.4f, 1f, (t - 0.15f) / 0.85f);
@@ -339,10 +339,9 @@ public class GameHUD : MonoBehaviour
     private void UpdateClockDisplay()
     {
         if (GameManager.Instance == null) return;
-        float time = GameManager.Instance.QuarterTimeRemaining;
-        UpdateClock(time);
+        UpdateClock(GameManager.Instance.QuarterTimeRemaining);
         int q = GameManager.Instance.CurrentQuarter;
-        if (q >= 1 && q <= 4) UpdateQuarter(q);
+        if (q >= 1 && q <= GameManager.TotalQuarters) UpdateQuarter(q);
     }
 
     private void UpdateShotClockDisplay()
@@ -384,7 +383,7 @@ public class GameHUD : MonoBehaviour
     private void UpdateFlameIcons()
     {
         if (GameManager.Instance == null) return;
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < GameManager.PlayersPerGame; i++)
         {
             bool onFire = GameManager.Instance.HeatMode[i];
             int team = i < 2 ? 1 : 2;
@@ -452,18 +451,18 @@ public class GameHUD : MonoBehaviour
 
     private void HandleQuarterEnd(int quarter)
     {
-        if (quarter >= 1 && quarter <= 4) UpdateQuarter(quarter);
+        if (quarter >= 1 && quarter <= GameManager.TotalQuarters) UpdateQuarter(quarter);
         StartCoroutine(ShowQuarterEndMessage(quarter));
         if (_banner != null)
         {
-            string label = quarter >= 4 ? "FINAL" : (quarter == 2 ? "HALFTIME" : $"END OF {ScoreBanner.QuarterLabel(quarter)}");
+            string label = quarter >= GameManager.TotalQuarters ? "FINAL" : (quarter == 2 ? "HALFTIME" : $"END OF {ScoreBanner.QuarterLabel(quarter)}");
             _banner.ShowAndHold(label);
         }
     }
 
     private IEnumerator ShowQuarterEndMessage(int justEndedQuarter)
     {
-        string msg = justEndedQuarter >= 4 ? "FINAL BUZZER!" : $"END OF Q{justEndedQuarter}";
+        string msg = justEndedQuarter >= GameManager.TotalQuarters ? "FINAL BUZZER!" : $"END OF Q{justEndedQuarter}";
         ShowAnnouncerText(msg);
         if (announcerText != null) announcerText.color = Color.yellow;
         yield return new WaitForSeconds(2.5f);
@@ -505,14 +504,10 @@ public class GameHUD : MonoBehaviour
         else
         {
             // No team selected — leave team labels empty
-            var team1Text = team1NameText;
-            var team1Nick = team1NickText;
-            var team2Text = team2NameText;
-            var team2Nick = team2NickText;
-            if (team1Text != null) team1Text.text = "";
-            if (team1Nick != null) team1Nick.text = "";
-            if (team2Text != null) team2Text.text = "";
-            if (team2Nick != null) team2Nick.text = "";
+            if (team1NameText != null) team1NameText.text = "";
+            if (team1NickText != null) team1NickText.text = "";
+            if (team2NameText != null) team2NameText.text = "";
+            if (team2NickText != null) team2NickText.text = "";
         }
     }
 
@@ -543,14 +538,14 @@ public class GameHUD : MonoBehaviour
 
         var go = new GameObject("DifficultyFlash");
         go.transform.SetParent(transform, false);
-        var tmp = go.AddComponent<Text>();
-        tmp.text = $"DIFFICULTY: {label}";
-        tmp.fontSize = 56;
-        tmp.font = Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");
-        tmp.color = Color.white;
-        tmp.alignment = TextAnchor.MiddleCenter;
-        tmp.fontStyle = FontStyle.Bold;
-        tmp.raycastTarget = false;
+        var flashText = go.AddComponent<Text>();
+        flashText.text = $"DIFFICULTY: {label}";
+        flashText.fontSize = 56;
+        flashText.font = Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");
+        flashText.color = Color.white;
+        flashText.alignment = TextAnchor.MiddleCenter;
+        flashText.fontStyle = FontStyle.Bold;
+        flashText.raycastTarget = false;
         var rt = go.GetComponent<RectTransform>();
         rt.anchorMin = new Vector2(0.5f, 0.5f);
         rt.anchorMax = new Vector2(0.5f, 0.5f);
@@ -562,7 +557,7 @@ public class GameHUD : MonoBehaviour
         while (elapsed < 1f)
         {
             elapsed += Time.deltaTime;
-            tmp.color = new Color(1, 1, 1, 1 - elapsed);
+            flashText.color = new Color(1, 1, 1, 1 - elapsed);
             yield return null;
         }
         Destroy(go);

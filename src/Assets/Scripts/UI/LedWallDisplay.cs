@@ -75,7 +75,7 @@ public class LedWallDisplay : MonoBehaviour
         Debug.Log($"[LedWall] Built on the half wall at {artToWorld(WallCenterX, WallCenterY)} ({artScale:F4} units/art px)");
     }
 
-    private Box MakeBox(string name, int w, int h, Color32 on, Vector3 center, float sx, SpriteRenderer bgSR)
+    private Box MakeBox(string name, int w, int h, Color32 on, Vector3 center, float scale, SpriteRenderer bgSR)
     {
         Texture2D tex = new Texture2D(w, h, TextureFormat.RGBA32, false)
             { filterMode = FilterMode.Point, wrapMode = TextureWrapMode.Clamp, hideFlags = _flags };
@@ -83,7 +83,7 @@ public class LedWallDisplay : MonoBehaviour
         GameObject go = new GameObject(name) { hideFlags = _flags };
         go.transform.SetParent(transform, false);
         go.transform.position = new Vector3(center.x, center.y, bgSR.transform.position.z);
-        go.transform.localScale = new Vector3(sx, sx, 1f);
+        go.transform.localScale = new Vector3(scale, scale, 1f);
         SpriteRenderer sr = go.AddComponent<SpriteRenderer>();
         sr.sprite = Sprite.Create(tex, new Rect(0, 0, w, h), new Vector2(0.5f, 0.5f), 1f);
         sr.sprite.hideFlags = _flags;
@@ -165,20 +165,20 @@ public class LedWallDisplay : MonoBehaviour
     {
         int segs = (digit >= 0 && digit <= 9) ? DigitSegs[digit] : 0;
         int y = Pad;
-        void S(int bit, int sx, int sy, int sw, int sh)
+        void Segment(int bit, int sx, int sy, int sw, int sh)
         {
             FillRect(box, x + sx, y + sy, sw, sh, (segs & (1 << bit)) != 0 ? box.on : box.off);
         }
         int mid = DigitH / 2, gap = 2;
         int seg_h = mid - gap - 2;                           // length of a vertical segment
         const int inset = 3, inner = 15;                     // horizontal segments' start and length
-        S(0, inset, 0, inner, Seg);                         // top
-        S(1, DigitW - Seg, inset, Seg, seg_h);              // top-right
-        S(2, DigitW - Seg, mid + 1, Seg, seg_h);            // bottom-right
-        S(3, inset, DigitH - Seg, inner, Seg);              // bottom
-        S(4, 0, mid + 1, Seg, seg_h);                       // bottom-left
-        S(5, 0, inset, Seg, seg_h);                         // top-left
-        S(6, inset, mid - gap, inner, Seg);                 // middle
+        Segment(0, inset, 0, inner, Seg);                   // top
+        Segment(1, DigitW - Seg, inset, Seg, seg_h);        // top-right
+        Segment(2, DigitW - Seg, mid + 1, Seg, seg_h);      // bottom-right
+        Segment(3, inset, DigitH - Seg, inner, Seg);        // bottom
+        Segment(4, 0, mid + 1, Seg, seg_h);                 // bottom-left
+        Segment(5, 0, inset, Seg, seg_h);                   // top-left
+        Segment(6, inset, mid - gap, inner, Seg);           // middle
     }
 
     private static void FillRect(Box box, int x, int y, int w, int h, Color32 c)
