@@ -24,19 +24,19 @@ public static class PlayerSpriteGenerator
 
         // --- HEAD (10x10 at top) ---
         // Face
-        Color eyes = Color.black;
+        Color featureColor = Color.black;
         Color numberColor = Color.white;
 
         FillRect(tex, 11, 52, 10, 10, skin); // head block
         // Hair
-        FillRect(tex, 11, 60, 10, 4, eyes);
+        FillRect(tex, 11, 60, 10, 4, featureColor);
         // Eyes
-        tex.SetPixel(13, 57, eyes);
-        tex.SetPixel(18, 57, eyes);
+        tex.SetPixel(13, 57, featureColor);
+        tex.SetPixel(18, 57, featureColor);
         // Mouth
-        tex.SetPixel(14, 54, eyes);
-        tex.SetPixel(15, 54, eyes);
-        tex.SetPixel(16, 54, eyes);
+        tex.SetPixel(14, 54, featureColor);
+        tex.SetPixel(15, 54, featureColor);
+        tex.SetPixel(16, 54, featureColor);
         // Neck
         FillRect(tex, 14, 47, 4, 5, skin);
 

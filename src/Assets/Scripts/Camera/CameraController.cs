@@ -146,15 +146,11 @@ public class CameraController : MonoBehaviour
 
         Vector3 target = new Vector3(clampedX, clampedY, transform.position.z);
 
-        float smoothX = smoothSpeed;
-        float smoothY = ySmoothSpeed;
-        Vector3 newPosition = new Vector3(
-            Mathf.Lerp(transform.position.x, target.x, smoothX),
-            Mathf.Lerp(transform.position.y, target.y, smoothY),
+        transform.position = new Vector3(
+            Mathf.Lerp(transform.position.x, target.x, smoothSpeed),
+            Mathf.Lerp(transform.position.y, target.y, ySmoothSpeed),
             transform.position.z
         );
-
-        transform.position = newPosition;
     }
 
     private void FollowBallFramed()
@@ -184,7 +180,7 @@ public class CameraController : MonoBehaviour
     private float AirRise(float halfH)
     {
         // Rescan for players once a second until all four are found
-        if (Time.time >= _nextPlayerScan && _players.Length < 4)
+        if (Time.time >= _nextPlayerScan && _players.Length < GameManager.PlayersPerGame)
         {
             _players = FindObjectsByType<SpriteSheetAnimator>(FindObjectsSortMode.None);
             _nextPlayerScan = Time.time + 1f;

@@ -169,7 +169,7 @@ public class FireBall : MonoBehaviour
         if (_ballSR != null && _ballSR.sprite != null)
             return _ballSR.sprite.bounds.size.x * Mathf.Abs(transform.lossyScale.x);
 
-        return PuffSpacing;
+        return 0.3f;
     }
 
     // Ember trail particle (under whichever object carries it)
@@ -206,7 +206,7 @@ public class FireBall : MonoBehaviour
         var size = ps.sizeOverLifetime;
         size.enabled = true;
         size.size = new ParticleSystem.MinMaxCurve(1f,
-            AnimationCurve.Linear(0f, 1f, 1f, PuffSpacing));
+            AnimationCurve.Linear(0f, 1f, 1f, 0.3f));
         var rend = go.GetComponent<ParticleSystemRenderer>();
         rend.material = EmberMaterial();
         rend.renderMode = ParticleSystemRenderMode.Billboard;
@@ -308,7 +308,7 @@ public class FireBall : MonoBehaviour
             _sr.sprite = _frames[(int)(_t * FrameRate) % _frames.Length];
             // Swell then thin to smoke wisps
             float env = _t < 0.15f ? _t / 0.15f : 1f - (_t - 0.15f) / (Duration - 0.15f);
-            transform.localScale = new Vector3(_scale, _scale * Mathf.Lerp(PuffSpacing, 1f, env), 1f);
+            transform.localScale = new Vector3(_scale, _scale * Mathf.Lerp(0.3f, 1f, env), 1f);
             _sr.color = new Color(1f, 1f, 1f, Mathf.Clamp01(env * 1.5f));
         }
     }

@@ -137,8 +137,8 @@ public class SpriteSheetAnimator : MonoBehaviour
 
         float target = (targetHeight > 0f ? targetHeight : spriteH) * heightMultiplier * Mathf.Max(0.1f, set.sizeMultiplier);
         var scaleSet = scaleReference != null ? scaleReference : animSet;
-        float spritePx = Mathf.Max(0.01f, scaleSet.characterHeightPx / scaleSet.pixelsPerUnit);
-        float scale = target / spritePx;
+        float artHeight = Mathf.Max(0.01f, scaleSet.characterHeightPx / scaleSet.pixelsPerUnit);
+        float scale = target / artHeight;
         _visual.localScale = new Vector3(scale, scale, 1f);
         _charHeight = target;
 
@@ -338,7 +338,7 @@ public class SpriteSheetAnimator : MonoBehaviour
     /// <summary>Height at which the visual's ball marker is level with the rim.</summary>
     float DunkApex()
     {
-        Vector3 ball = _visualBasePos + Vector3.Scale(_visual.localScale, (Vector2)CurrentDunkBallPx / animSet.pixelsPerUnit);
+        Vector3 ball = _visualBasePos + Vector3.Scale(_visual.localScale, CurrentDunkBallPx / animSet.pixelsPerUnit);
         float ballWorldY = transform.TransformPoint(ball).y;
         return Mathf.Max(0f, (_pc.DunkBallStart.y - ballWorldY) / Mathf.Max(0.001f, transform.lossyScale.y));
     }
@@ -554,7 +554,7 @@ public class SpriteSheetAnimator : MonoBehaviour
                         && _pc.CurrentState == PlayerController.PlayerState.Dunking;
         if (slamming && _pc.IsSlamming) i = n - 1;
         // Charging shot or dunk: hold at the clip's hold frame.
-        else if (_clip.holdFrame >= 0 && _pc != null && (_pc.IsChargingShot | slamming) && i >= _clip.holdFrame)
+        else if (_clip.holdFrame >= 0 && _pc != null && (_pc.IsChargingShot || slamming) && i >= _clip.holdFrame)
         {
             i = Mathf.Min(_clip.holdFrame, n - 1);
             _clipTime = i / _clip.fps;
@@ -604,9 +604,9 @@ public class SpriteSheetAnimator : MonoBehaviour
     IEnumerator JumpArc()
     {
         _jumpArcActive = true;
-        for (float t = 0f; t < StandDirHold; t += Time.deltaTime)
+        for (float t = 0f; t < 0.4f; t += Time.deltaTime)
         {
-            _arcOffset = Mathf.Sin(t / StandDirHold * Mathf.PI) * 0.5f;
+            _arcOffset = Mathf.Sin(t / 0.4f * Mathf.PI) * 0.5f;
             ApplyVisualOffset();
             yield return null;
         }

@@ -66,8 +66,8 @@ public class SpriteSwapper : MonoBehaviour
     {
         if (team == null) return null;
 
-        Sprite crestB = SchoolNames.Badge(team);
-        if (crestB != null) return crestB;
+        Sprite badge = SchoolNames.Badge(team);
+        if (badge != null) return badge;
         if (team.teamLogo != null) return team.teamLogo;
 
         string name = team.teamName.Replace(" ", "");
