@@ -345,7 +345,7 @@ public class AudioManager : MonoBehaviour
     private IEnumerator FadeOutMenu(float duration)
     {
         // Fade the menu music source
-        var active = musicSourceA != null ? musicSourceA : null;
+        var active = musicSourceA;
 
         if (active == null) yield break;
 

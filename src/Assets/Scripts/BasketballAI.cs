@@ -57,9 +57,9 @@ public class BasketballAI : MonoBehaviour
     }
 
     /// <summary>Set team/opponent/hoop references after instantiation.</summary>
-    public void SetRefs(PlayerController team8, PlayerController[] opps, Transform hoop)
+    public void SetRefs(PlayerController mate, PlayerController[] opps, Transform hoop)
     {
-        teammate = team8;
+        teammate = mate;
         opponents = opps;
         hoopTransform = hoop;
     }

@@ -132,7 +132,7 @@ public class TouchControls : MonoBehaviour
             RectTransform c = Circle(back, PadLabels[i], PadRadius[i] * 2, Faded(PadColor[i]));
             _padRect[i] = c;
             _padImg[i] = c.GetComponent<Image>();
-            _padText[i] = MenuUI.Label(c, PadLabels[i], i == 0 ? 40 : 30, Color.white,
+            _padText[i] = MenuUI.Label(c, PadLabels[i], i == (int)Pad.Shoot ? 40 : 30, Color.white,
                 Vector2.zero, new Vector2(PadRadius[i] * 2, 60), TextAnchor.MiddleCenter);
             _padText[i].fontStyle = FontStyle.Bold;
 
@@ -325,11 +325,11 @@ public class TouchControls : MonoBehaviour
     {
         PlayerController me = MyPlayer();
         bool has = me != null && me.HasBall;
-        bool team = MyTeamHasBall();
+        bool teamHasBall = MyTeamHasBall();
         _padText[(int)Pad.Shoot].text = !has ? "JUMP"
             : _held[(int)PadInput.Button.Turbo] && me.CanDunk ? "DUNK" : "SHOOT";
         _padText[(int)Pad.Pass].text = has ? "PASS" : "CALL";
-        _padText[(int)Pad.Steal].text = team ? "DUNK" : "STEAL";
+        _padText[(int)Pad.Steal].text = teamHasBall ? "DUNK" : "STEAL";
 
         // Pads under a finger light up; the rest stay faded.
         for (int i = 0; i < _padImg.Length; i++)

@@ -41,7 +41,7 @@ public class CourtSetup : MonoBehaviour
     [SerializeField] private float heatPulseMin = 0.3f;
     [SerializeField] private float heatPulseMax = 1.2f;
 
-    private PlayerController[] _players = new PlayerController[4];
+    private PlayerController[] _players = new PlayerController[GameManager.PlayersPerGame];
     private BasketballController _ball;
     private bool _heatLightActive;
 
@@ -205,7 +205,7 @@ public class CourtSetup : MonoBehaviour
         if (ballLight == null || GameManager.Instance == null) return;
 
         bool anyHeat = false;
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < GameManager.PlayersPerGame; i++)
             if (GameManager.Instance.HeatMode[i]) { anyHeat = true; break; }
 
         if (anyHeat)

@@ -36,13 +36,13 @@ public class PadSelfTest : MonoBehaviour
         SceneManager.LoadScene(scene);
         yield return new WaitForSecondsRealtime(1.5f);
         // "-shotnext <left> <right>" steps the team selection before the shot.
-        string[] a = System.Environment.GetCommandLineArgs();
-        int n = System.Array.IndexOf(a, "-shotnext");
-        var ts = Object.FindAnyObjectByType<TeamSelectManager>();
-        if (n >= 0 && n + 2 < a.Length && ts != null)
+        string[] args = System.Environment.GetCommandLineArgs();
+        int next = System.Array.IndexOf(args, "-shotnext");
+        var teamSelect = Object.FindAnyObjectByType<TeamSelectManager>();
+        if (next >= 0 && next + 2 < args.Length && teamSelect != null)
         {
-            for (int i = int.Parse(a[n + 1]); i > 0; i--) ts.NextTeam(0);
-            for (int i = int.Parse(a[n + 2]); i > 0; i--) ts.NextTeam(1);
+            for (int i = int.Parse(args[next + 1]); i > 0; i--) teamSelect.NextTeam(0);
+            for (int i = int.Parse(args[next + 2]); i > 0; i--) teamSelect.NextTeam(1);
         }
         yield return new WaitForSecondsRealtime(1f);
         ScreenCapture.CaptureScreenshot(path);
@@ -85,8 +85,7 @@ public class PadSelfTest : MonoBehaviour
             "second controller pressed is player 2");
 
         // From here on padA is player 1's controller and padB player 2's.
-        var one = padB; var two = padA;
-        padA = one; padB = two;
+        (padA, padB) = (padB, padA);
 
         foreach (GameSettings.Mode mode in new[] { GameSettings.Mode.Versus, GameSettings.Mode.CoOp })
         {
@@ -202,9 +201,9 @@ public class PadSelfTest : MonoBehaviour
         Check(valid >= 1.2f, $"{mode}: controller {slot} {way}: got {valid:F1}s of free play to measure");
         Check(readOk, $"{mode}: controller {slot} {way}: only player {slot} reads the stick");
         Check(moved * dir.x > 0.5f, $"{mode}: controller {slot} {way}: player {slot}'s man moved {moved:F2}");
-        bool other0 = Mathf.Abs(otherMoved) < 0.35f * Mathf.Abs(moved);
+        bool otherStill = Mathf.Abs(otherMoved) < 0.35f * Mathf.Abs(moved);
         string otherMsg = $"{mode}: controller {slot} {way}: player {other}'s man stayed put ({otherMoved:F2})";
-        if (other0 || mode != GameSettings.Mode.CoOp) Check(other0, otherMsg);
+        if (otherStill || mode != GameSettings.Mode.CoOp) Check(otherStill, otherMsg);
         else Debug.Log($"[PadTest] note {otherMsg}: moved without any stick input (HasBall {Slot(other)?.HasBall})");
     }
 

@@ -71,7 +71,7 @@ public class PlayerInputBridge : MonoBehaviour
     private void HandleJump() => _player.Jump();
 
     private void HandleShotStart() => _player.StartShot();
-    private void HandleShotRelease(float accuracy) => _player.ReleaseShot();
+    private void HandleShotRelease(float chargeTime) => _player.ReleaseShot();
 
     private void HandleDunk() => _player.Jump();
 

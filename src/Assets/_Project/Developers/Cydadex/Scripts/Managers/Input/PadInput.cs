@@ -16,9 +16,9 @@ public static class PadInput
         Shoot, Pass, Steal, Jump, Dunk, Turbo, Switch
     }
 
-    public static Gamepad For(int team)
+    public static Gamepad For(int player)
     {
-        int i = team - 1;
+        int i = player - 1;
         if (i < 0 || i >= _seats.Length) return null;
         Seat();
         return _seats[i];
@@ -35,9 +35,9 @@ public static class PadInput
         }
     }
 
-    public static string Name(int team)
+    public static string Name(int player)
     {
-        Gamepad p = For(team);
+        Gamepad p = For(player);
         return p == null ? null : p.displayName;
     }
 
@@ -116,24 +116,24 @@ public static class PadInput
     }
 
     // Player 1 also takes the on-screen touch controls.
-    public static bool Pressed(int team, Button b)
+    public static bool Pressed(int player, Button b)
     {
-        if (team == 1 && TouchControls.Pressed(b)) return true;
-        Gamepad pad = For(team);
+        if (player == 1 && TouchControls.Pressed(b)) return true;
+        Gamepad pad = For(player);
         return pad != null && Control(pad, b).wasPressedThisFrame;
     }
 
-    public static bool Released(int team, Button b)
+    public static bool Released(int player, Button b)
     {
-        if (team == 1 && TouchControls.Released(b)) return true;
-        Gamepad pad = For(team);
+        if (player == 1 && TouchControls.Released(b)) return true;
+        Gamepad pad = For(player);
         return pad != null && Control(pad, b).wasReleasedThisFrame;
     }
 
-    public static bool Held(int team, Button b)
+    public static bool Held(int player, Button b)
     {
-        if (team == 1 && TouchControls.Held(b)) return true;
-        Gamepad pad = For(team);
+        if (player == 1 && TouchControls.Held(b)) return true;
+        Gamepad pad = For(player);
         if (pad == null) return false;
         if (b == Button.Turbo)
             return pad.rightShoulder.isPressed || pad.rightTrigger.isPressed;
@@ -142,10 +142,10 @@ public static class PadInput
 
     // Analog sticks are imprecise, so snap them to -1, 0 or 1 the way the
     // arrow keys are read.
-    public static Vector2 Move(int team)
+    public static Vector2 Move(int player)
     {
-        if (team == 1 && TouchControls.Move != Vector2.zero) return TouchControls.Move;
-        Gamepad pad = For(team);
+        if (player == 1 && TouchControls.Move != Vector2.zero) return TouchControls.Move;
+        Gamepad pad = For(player);
         if (pad == null) return Vector2.zero;
         Vector2 raw = pad.leftStick.ReadValue() + pad.dpad.ReadValue();
         return new Vector2(Snap(raw.x), Snap(raw.y));
@@ -158,14 +158,14 @@ public static class PadInput
     private static readonly Vector2[] _stable = new Vector2[3];
     private static readonly int[] _stableFrame = new int[3];
 
-    // team 0 reads every connected pad.
-    public static Vector2 MoveSteady(int team)
+    // player 0 reads every connected pad.
+    public static Vector2 MoveSteady(int player)
     {
-        int i = Mathf.Clamp(team, 0, 2);
+        int i = Mathf.Clamp(player, 0, 2);
         if (_stableFrame[i] == Time.frameCount) return _stable[i];
         _stableFrame[i] = Time.frameCount;
 
-        Vector2 now = team == 0 ? AnyMove() : Move(team);
+        Vector2 now = player == 0 ? AnyMove() : Move(player);
         if (now == _lastRaw[i]) _stable[i] = now;
         _lastRaw[i] = now;
         return _stable[i];
@@ -183,18 +183,18 @@ public static class PadInput
         return m;
     }
 
-    // The same steadying for the x axis of one source, cached per team and
+    // The same steadying for the x axis of one source, cached per player and
     // source so different sources don't share a slot.
     public enum Source { LeftStick, RightStick, DPad }
     private static readonly Dictionary<(int, Source), (float raw, float stable, int frame)>
         _steadyX = new Dictionary<(int, Source), (float, float, int)>();
 
-    public static float SteadyX(int team, Source src)
+    public static float SteadyX(int player, Source src)
     {
-        var key = (team, src);
+        var key = (player, src);
         _steadyX.TryGetValue(key, out var c);
         if (c.frame == Time.frameCount) return c.stable;
-        Gamepad pad = For(team);
+        Gamepad pad = For(player);
         float now = pad == null ? 0f
             : Snap(src == Source.LeftStick ? pad.leftStick.ReadValue().x
                   : src == Source.RightStick ? pad.rightStick.ReadValue().x
